@@ -1,6 +1,4 @@
-using GarroTra.Core.Control;
 using GarroTra.Core.Data;
-using GarroTra.OSInterface;
 using GarroTra.Resources;
 using GarroTra.Utilities;
 using System;

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Forms=System.Windows.Forms;
 using Drawing = System.Drawing;
+using ArtboardToolType = GarroTra.ViewModel.ToolType;
 namespace GarroTra.View
 {
     /// <summary>

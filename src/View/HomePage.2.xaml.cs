@@ -21,8 +21,6 @@ using System.Drawing.Imaging;
 
 using NAudio;
 using System.Runtime.CompilerServices;
-using GarroTra.MdnsNET;
-using GarroTra.Control;
 using GarroTra.Core.LocalServer;
 
 namespace GarroTra.View

@@ -10,7 +10,6 @@ using GarroTra.Resources;
 using System.Net;
 using System.Text.RegularExpressions;
 using GarroTra.Core.LocalServer;
-using CalraRio.Core.Encrypt;
 
 namespace GarroTra.View
 {

@@ -1,10 +1,7 @@
 using GarroTra.ViewModel;
 using System.Windows;
 using GarroTra.Utility;
-using GarroTra.Lang;
 using GarroTra.Core;
-using GarroTra.Controls;
-using GarroTra.Mvvm;
 using LangRs = GarroTra.Properties.Resources;
 
 namespace CalraRio.View.SingleMirror
