@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using GarroTra.Core.Data;
+using SimpleHttpServer;
 
 namespace GarroTra.Core.LocalServer
 {
@@ -9,6 +11,8 @@ namespace GarroTra.Core.LocalServer
         public static HistoryDeviceInfo PairDevice { get; set; }
         public static bool PairDeviceSuccess { get; set; }
         public static event Action<string> PairDevicePopup;
+
+        public static IEnumerable<Route> Routes => throw new NotImplementedException("Pairing, discovery and the QR code: a phone finds the PC, asks to pair, and is kept in the history");
     }
 
     /// <summary>GET /qrcode/pair: the phone scanned the QR code; it is added without a dialog.</summary>
@@ -16,14 +20,8 @@ namespace GarroTra.Core.LocalServer
     {
         public static HistoryDeviceInfo PairDevice { get; set; }
         public static event Action PairDevicePopup;
-    }
 
-    /// <summary>The /file/ routes: pair, upload, list and download for a paired phone.</summary>
-    public class FileTransferControlRouteHandler
-    {
-        public static HistoryDeviceInfo PairDevice { get; set; }
-        public static bool PairDeviceSuccess { get; set; }
-        public static event Action<string> PairDevicePopup;
+        public static IEnumerable<Route> Routes => throw new NotImplementedException("Pairing, discovery and the QR code: a phone finds the PC, asks to pair, and is kept in the history");
     }
 
     /// <summary>GET /description.xml: this PC's description (name, id, ports).</summary>
@@ -31,16 +29,9 @@ namespace GarroTra.Core.LocalServer
     {
         public static _1001TVsUPNPServer Instance { get; } = new _1001TVsUPNPServer();
 
+        public static IEnumerable<Route> Routes => throw new NotImplementedException("Pairing, discovery and the QR code: a phone finds the PC, asks to pair, and is kept in the history");
+
         public void Start() => throw new NotImplementedException("Pairing, discovery and the QR code: a phone finds the PC, asks to pair, and is kept in the history");
         public void Stop() => throw new NotImplementedException("Pairing, discovery and the QR code: a phone finds the PC, asks to pair, and is kept in the history");
-    }
-
-    /// <summary>Starts and stops what the file routes need.</summary>
-    public class FileTransferHelper
-    {
-        public static FileTransferHelper Instance { get; } = new FileTransferHelper();
-
-        public void Start() => throw new NotImplementedException("File transfer: receive files from a paired phone, queue files and folders for it to fetch");
-        public void Stop() => throw new NotImplementedException("File transfer: receive files from a paired phone, queue files and folders for it to fetch");
     }
 }

@@ -4,7 +4,10 @@ using SimpleHttpServer;
 
 namespace GarroTra.Core.LocalServer
 {
-    /// <summary>Runs this PC's HTTP servers on port 6001 with the route handlers registered.</summary>
+    /// <summary>
+    /// Runs this PC's local servers: HTTP on port 6001 with every route handler's routes, and the
+    /// mirror socket on 6002.
+    /// </summary>
     public static class ServerManager
     {
         public const int HttpPort = 6001;
@@ -15,6 +18,12 @@ namespace GarroTra.Core.LocalServer
         public static event Action OnHttpServerListUpdated;
 
         public static void Start()
+        {
+            StartHttpServers();
+            MirrorSocketServer.Instance.Start();
+        }
+
+        private static void StartHttpServers()
         {
             throw new NotImplementedException("Pairing, discovery and the QR code: a phone finds the PC, asks to pair, and is kept in the history");
         }
