@@ -110,7 +110,8 @@ namespace GarroTra.Service
                         }
                     }
                 }
-                SetStatus(UpdateStatus.Ready);
+                // Downloaded but not yet checked: PrepareForInstall makes it Ready.
+                SetStatus(UpdateStatus.Idle);
                 return true;
             }
             catch (Exception ex)

@@ -84,7 +84,7 @@ namespace GarroTra.Tests
                 Assert.Equal(100, progress.Last());
                 Assert.Equal(goodChecksum, Bootstraper.PrepareForInstall());
                 var expected = goodChecksum ? UpdateStatus.Ready : UpdateStatus.Failed;
-                Assert.Equal(new[] { UpdateStatus.None, UpdateStatus.Downloading, UpdateStatus.Ready, expected }, statuses);
+                Assert.Equal(new[] { UpdateStatus.None, UpdateStatus.Downloading, UpdateStatus.Idle, expected }, statuses);
             }
             finally
             {
