@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using GarroTra.Utilities;
 using SimpleHttpServer;
 
 namespace GarroTra.Core.LocalServer
@@ -23,9 +27,31 @@ namespace GarroTra.Core.LocalServer
             MirrorSocketServer.Instance.Start();
         }
 
+        private static readonly Log _log = new Log(nameof(ServerManager));
+
+        /// <summary>One server on all interfaces at port 6001; if the port is taken the list stays empty.</summary>
         private static void StartHttpServers()
         {
-            throw new NotImplementedException("Pairing, discovery and the QR code: a phone finds the PC, asks to pair, and is kept in the history");
+            try
+            {
+                HttpServerList.Add(StartHttpServer(IPAddress.Any, HttpPort));
+                OnHttpServerListUpdated?.Invoke();
+            }
+            catch (SocketException ex)
+            {
+                _log.E($"HTTP server on {HttpPort}: {ex.Message}");
+            }
+        }
+
+        /// <summary>Starts an HTTP server with every route handler's routes (port 0 picks a free port).</summary>
+        public static HttpServer StartHttpServer(IPAddress address, int port)
+        {
+            var server = new HttpServer(address, port, _1001TvsPairRouteHandler.Routes
+                .Concat(QRCodeScanControlRouteHandler.Routes)
+                .Concat(FileTransferControlRouteHandler.Routes)
+                .Concat(_1001TVsUPNPServer.Routes));
+            server.Start();
+            return server;
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using GarroTra.Utilities;
 using GarroTra.Resources;
 using GarroTra.Service;
+using GarroTra.Core.LocalServer;
 
 namespace GarroTra.ViewModel
 {
@@ -47,6 +48,14 @@ namespace GarroTra.ViewModel
                 });
             }
         }
+        string _ipAddress;
+        /// <summary>This PC's address and HTTP port, e.g. "192.168.1.5:6001"; empty with no address.</summary>
+        public string IPAddress
+        {
+            get { return _ipAddress; }
+            set { SetProperty(ref _ipAddress, value); }
+        }
+
         public string MachineName
         {
             get { return ConstantValues.MachineName; }
@@ -113,6 +122,7 @@ namespace GarroTra.ViewModel
             {
                 QRCode = cachePath;
                 SSID = ssid;
+                IPAddress = isValid ? ip + ":" + ServerManager.HttpPort : string.Empty;
             });
         }
 
