@@ -57,8 +57,8 @@ namespace GarroTra.View
 			this.DataContext = this._renderViewModel;
 
 			artboardToolViewModel = new ArtboardToolViewModel(_renderViewModel, ArtTool);
-			this.ArtTool.DataContext = artboardToolViewModel;
 			artboardToolViewModel.RotateCommand = _renderViewModel.RotateCommand;
+			this.ArtTool.DataContext = artboardToolViewModel;
 			_renderViewModel.initArtboardTool();
 			// The first window keeps the plain title text, and later windows get a suffix, e.g.
 			// index 2 adds "-2".
