@@ -601,6 +601,7 @@ namespace GarroTra.ViewModel
                         {
                             Host = manualAddWindow.DeviceInfo.targetInfo.Host,
                             Port = manualAddWindow.DeviceInfo.targetInfo.Port,
+                            DeviceType = manualAddWindow.DeviceInfo.targetInfo.DeviceType,
                             IsAddManually = true
                         }
                     };
