@@ -318,8 +318,9 @@ namespace CalraRio.Core.Capture.Core
             {
                 return;
             }
-            var pcm = new byte[format.Encoding == WaveFormatEncoding.IeeeFloat ? count / 2 : count];
-            if (format.Encoding == WaveFormatEncoding.IeeeFloat)
+            bool isFloat = format.Encoding == WaveFormatEncoding.IeeeFloat;
+            var pcm = new byte[isFloat ? count / 2 : count];
+            if (isFloat)
             {
                 for (int i = 0; i < count / 4; i++)
                 {
@@ -336,7 +337,7 @@ namespace CalraRio.Core.Capture.Core
             {
                 type = ClientType.PC,
                 sampleRate = format.SampleRate,
-                bitsPerChannel = format.Encoding == WaveFormatEncoding.IeeeFloat ? 16 : format.BitsPerSample,
+                bitsPerChannel = isFloat ? 16 : format.BitsPerSample,
                 channels = format.Channels
             }, pcm);
         }
