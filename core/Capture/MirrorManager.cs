@@ -311,33 +311,23 @@ namespace CalraRio.Core.Capture.Core
         /// <summary>Forgets the target, so nothing more is sent until SetTargetInfo.</summary>
         public void Clear() => _target = null;
 
-        /// <summary>One captured buffer: sent as 16-bit PCM (float samples are converted).</summary>
+        /// <summary>
+        /// One captured buffer, sent as it is: a PC's sound is IEEE float, as a receiver reads the
+        /// type PC (see MainMirrorViewModel.StartAudio).
+        /// </summary>
         internal void Send(WaveFormat format, byte[] buffer, int count)
         {
             if (!IsPlaySound || _target == null || _target != _mirror.targetInfo)
             {
                 return;
             }
-            bool isFloat = format.Encoding == WaveFormatEncoding.IeeeFloat;
-            var pcm = new byte[isFloat ? count / 2 : count];
-            if (isFloat)
-            {
-                for (int i = 0; i < count / 4; i++)
-                {
-                    var sample = (short)(Math.Max(-1f, Math.Min(1f, BitConverter.ToSingle(buffer, i * 4))) * short.MaxValue);
-                    pcm[i * 2] = (byte)sample;
-                    pcm[i * 2 + 1] = (byte)(sample >> 8);
-                }
-            }
-            else
-            {
-                Buffer.BlockCopy(buffer, 0, pcm, 0, count);
-            }
+            var pcm = new byte[count];
+            Buffer.BlockCopy(buffer, 0, pcm, 0, count);
             _mirror.SendAudio(new AudioInfoEntity
             {
                 type = ClientType.PC,
                 sampleRate = format.SampleRate,
-                bitsPerChannel = isFloat ? 16 : format.BitsPerSample,
+                bitsPerChannel = format.BitsPerSample,
                 channels = format.Channels
             }, pcm);
         }

@@ -146,8 +146,8 @@ namespace GarroTra.Tests
             Assert.Equal((1920, 1080, ClientType.PC, false), (begin.screen_width, begin.screen_height, begin.client_info.type, begin.client_info.is_paid));
             Assert.Equal(new byte[] { 1, 2, 3 }, _received.Where(r => r.Type == MirrorFrameType.Video).Select(r => r.Payload[2]));
             var format = JsonHelper.Deserialize<AudioInfoEntity>(System.Text.Encoding.UTF8.GetString(_received[4].Payload));
-            Assert.Equal((48000, 16, 2), (format.sampleRate, format.bitsPerChannel, format.channels));
-            Assert.Equal(new byte[] { 0xFF, 0x3F, 0x01, 0x80 }, _received[5].Payload);
+            Assert.Equal((ClientType.PC, 48000, 32, 2), (format.type, format.sampleRate, format.bitsPerChannel, format.channels));
+            Assert.Equal(pcm, _received[5].Payload);
             Assert.All(qualities, q => Assert.Equal(MirrorQuality.Normal, q));
             Assert.Equal(new[] { (MirrorStatus.Connecting, MirrorError.Ok), (MirrorStatus.Mirroring, MirrorError.Ok), (MirrorStatus.Stopped, MirrorError.Ok) }, statuses);
             Assert.True(target.IsStopByClick);
