@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -12,8 +11,6 @@ using GarroTra.Core.LocalServer;
 using GarroTra.Core.Model;
 using GarroTra.Utilities;
 using NAudio.Wave;
-
-[assembly: InternalsVisibleTo("GarroTra.Tests")]
 
 namespace CalraRio.Core.Capture.Core
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
 using GarroTra;
@@ -10,8 +9,6 @@ using GarroTra.Core;
 using GarroTra.Core.Model;
 using GarroTra.Core.Remote;
 using GarroTra.Utilities;
-
-[assembly: InternalsVisibleTo("GarroTra.Tests")]
 
 namespace CalraRio.Core.Remote
 {

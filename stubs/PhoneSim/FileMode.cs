@@ -6,7 +6,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using GarroTra.Core.Data;
 using GarroTra.Utilities;
-using Newtonsoft.Json.Linq;
 
 namespace PhoneSim
 {
@@ -17,7 +16,7 @@ namespace PhoneSim
         /// <summary>Pairs, then sends the file as the body of POST /file/upload.</summary>
         public static async Task<int> Upload(Phone phone, string file)
         {
-            if (!await Pair(phone))
+            if (await PairMode.Pair(phone, "/file/pair") != 0)
             {
                 return 1;
             }
@@ -35,7 +34,7 @@ namespace PhoneSim
         /// <summary>Pairs, reads GET /file/list and saves every listed file into the folder.</summary>
         public static async Task<int> Download(Phone phone, string folder)
         {
-            if (!await Pair(phone))
+            if (await PairMode.Pair(phone, "/file/pair") != 0)
             {
                 return 1;
             }
@@ -65,14 +64,6 @@ namespace PhoneSim
                 Console.WriteLine($"downloaded {entry.path} -> {target}");
             }
             return failed == 0 ? 0 : 1;
-        }
-
-        private static async Task<bool> Pair(Phone phone)
-        {
-            var response = await _client.SendAsync(phone.Request(HttpMethod.Get, "/file/pair"));
-            var text = await response.Content.ReadAsStringAsync();
-            Console.WriteLine($"pair: {(int)response.StatusCode} {text}");
-            return response.IsSuccessStatusCode && (int?)JObject.Parse(text)["result"]?["pair_result"] == 1;
         }
     }
 }
