@@ -49,8 +49,18 @@ namespace GarroTra.Core.LocalServer
                 return;
             }
             var udp = new UdpClient(AddressFamily.InterNetwork);
-            udp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            udp.Client.Bind(new IPEndPoint(IPAddress.Any, Port));
+            try
+            {
+                udp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                udp.Client.Bind(new IPEndPoint(IPAddress.Any, Port));
+            }
+            catch (SocketException ex)
+            {
+                // The servers started after this one must still start.
+                _log.E($"bind UDP {Port}: {ex.Message}");
+                udp.Close();
+                return;
+            }
             Port = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
             foreach (var local in IPHelper.GetLocalIPv4Addresses())
             {
