@@ -11,9 +11,6 @@ namespace GarroTra.Core.Data
     public class ReceiveFileManager
     {
         private static readonly object _lock = new object();
-        // Plain placeholder icons (32x32 PNG): a page and a folder.
-        private const string FileIcon = "iVBORw0KGgoAAAANSUhEUgAAACAAAAAgCAMAAABEpIrGAAAADFBMVEUAAACAgID////wtCh47ILWAAAABHRSTlMA////sy1AiAAAAEFJREFUeNrt0yEOAEAIA0Hg/4/GEWibnDgkq8fQBLOlvKVBVFp0EP4CSkwgBAAWCEgQQDHOVHs0UPDAgQ8g2nrrBEPNA7ZKSPTGAAAAAElFTkSuQmCC";
-        private const string FolderIcon = "iVBORw0KGgoAAAANSUhEUgAAACAAAAAgCAMAAABEpIrGAAAADFBMVEUAAACAgID////wtCh47ILWAAAABHRSTlMA////sy1AiAAAABxJREFUeNpjYKAHYEYCdFCADkYVjCoYmgoGHAAAfIMHpUMxwsIAAAAASUVORK5CYII=";
         private readonly string _storePath;
 
         /// <summary>Raised after a received file was recorded.</summary>
@@ -74,21 +71,9 @@ namespace GarroTra.Core.Data
             OnReceiveFileInfoListUpdated?.Invoke();
         }
 
-        /// <summary>The path of an icon image for the file or folder (written under the temp folder once).</summary>
-        public static string GetImage(string path)
-        {
-            bool isFolder = Directory.Exists(path);
-            var icon = Path.Combine(ConstantValues.AppDataTemp, isFolder ? "folder.png" : "file.png");
-            lock (_lock)
-            {
-                if (!File.Exists(icon))
-                {
-                    FileFolderHelper.CreateParentFolder(icon);
-                    File.WriteAllBytes(icon, Convert.FromBase64String(isFolder ? FolderIcon : FileIcon));
-                }
-            }
-            return icon;
-        }
+        /// <summary>The icon of a file or folder: an image of the program's resources, as a pack URI.</summary>
+        public static string GetImage(string path) =>
+            "pack://application:,,,/GarroTra;component/Resources/Images/" + (Directory.Exists(path) ? "folder.png" : "file.png");
 
         private static string StorePath(string deviceId) =>
             Path.Combine(ConstantValues.AppDataConfig, "receive", string.Join("_", deviceId.Split(Path.GetInvalidFileNameChars())) + ".json");

@@ -166,7 +166,6 @@ namespace GarroTra.Tests
 
             var info = Assert.Single(new ReceiveFileManager(_device.Id).SelectInfos());
             Assert.Equal(("kept.txt", file, 3L), (info.name, info.path, info.length));
-            Assert.True(File.Exists(info.ImagePath));
 
             new ReceiveFileManager(_device.Id).DeleteInfos();
             Assert.Empty(new ReceiveFileManager(_device.Id).SelectInfos());
