@@ -29,9 +29,6 @@ namespace SimpleHttpServer
         public Dictionary<string, string> Headers { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         /// <summary>The body, exactly Content-Length bytes, read from the connection as it is consumed.</summary>
         public Stream Body { get; set; } = Stream.Null;
-        public long ContentLength { get; set; }
-        public IPEndPoint RemoteEndPoint { get; set; }
-        public IPEndPoint LocalEndPoint { get; set; }
 
         public string GetHeader(string name) => Headers.TryGetValue(name, out var value) ? value : null;
 
@@ -86,7 +83,6 @@ namespace SimpleHttpServer
         public IPAddress Address { get; }
         /// <summary>The port asked for; after Start, the one bound (so 0 picks a free port).</summary>
         public int Port { get; private set; }
-        public bool IsRunning => _listener != null;
 
         public HttpServer(IPAddress address, int port, IEnumerable<Route> routes)
         {
@@ -142,8 +138,6 @@ namespace SimpleHttpServer
                     {
                         return;
                     }
-                    request.RemoteEndPoint = client.Client.RemoteEndPoint as IPEndPoint;
-                    request.LocalEndPoint = client.Client.LocalEndPoint as IPEndPoint;
                     response = Dispatch(request);
                 }
                 catch (InvalidDataException ex)
@@ -245,7 +239,6 @@ namespace SimpleHttpServer
                 {
                     throw new InvalidDataException("Bad Content-Length");
                 }
-                request.ContentLength = contentLength;
                 request.Body = new LimitedStream(stream, contentLength);
             }
             return request;
