@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
+using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
 using GarroTra.Core;
@@ -154,6 +155,48 @@ namespace GarroTra.View
 			// The settings popup is placed against a title-bar button, so it is closed whenever
 			// the window resizes.
 			this.pop.IsOpen = false;
+
+			// A size the user drags the border to is kept for the orientation shown, not the sizes
+			// Start sets or the restore from full screen.
+			if (_isSizeMoving && WindowState == WindowState.Normal)
+			{
+				_renderViewModel.SetCustomSize(e.NewSize.Width, e.NewSize.Height);
+				_isSizedByUser = true;
+			}
+		}
+
+		private const int WM_ENTERSIZEMOVE = 0x0231;
+		private const int WM_EXITSIZEMOVE = 0x0232;
+		private bool _isSizeMoving;
+		private bool _isSizedByUser;
+
+		protected override void OnSourceInitialized(EventArgs e)
+		{
+			base.OnSourceInitialized(e);
+			HwndSource.FromHwnd(new WindowInteropHelper(this).Handle).AddHook(SizeMoveHook);
+		}
+
+		private IntPtr SizeMoveHook(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+		{
+			if (msg == WM_ENTERSIZEMOVE)
+			{
+				_isSizeMoving = true;
+			}
+			else if (msg == WM_EXITSIZEMOVE)
+			{
+				// Background priority runs after the layout of the last size, so its SizeChanged
+				// still counts as the user's; the size is saved once per drag.
+				Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+				{
+					_isSizeMoving = false;
+					if (_isSizedByUser)
+					{
+						_isSizedByUser = false;
+						SettingManager.Instance.Save();
+					}
+				}));
+			}
+			return IntPtr.Zero;
 		}
 
 		public void Start(Core.Model.ScreenMirrrorBeginDataInfo dataInfo)

@@ -631,6 +631,25 @@ namespace GarroTra.ViewModel
             return _isPortrait;
         }
 
+        /// <summary>
+        /// Keeps a size the user gave the window in the pair for the orientation it shows, which
+        /// Start restores when IsAutoRestoreCustomSize is on.
+        /// </summary>
+        public void SetCustomSize(double width, double height)
+        {
+            WindowConfiguration config = MultiWindowSettingManager.Instance.GetWindowSettingInfo(ClientId).Setting;
+            if (IsPortrait())
+            {
+                config.LastVerticalWindowCustomWidth = width;
+                config.LastVerticalWindowCustomHeight = height;
+            }
+            else
+            {
+                config.LastHorizonalWindowCustomWidth = width;
+                config.LastHorizonalWindowCustomHeight = height;
+            }
+        }
+
         ClientType _fromTarget = ClientType.Android;
         bool IsMacOrPC()
         {
