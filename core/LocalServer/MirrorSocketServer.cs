@@ -46,7 +46,16 @@ namespace GarroTra.Core.LocalServer
                 return;
             }
             var listener = new TcpListener(_address, Port);
-            listener.Start();
+            try
+            {
+                listener.Start();
+            }
+            catch (SocketException ex)
+            {
+                // The program still starts with the port taken; phones cannot mirror until it is free.
+                _log.E($"mirror socket on {Port}: {ex.Message}");
+                return;
+            }
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             _listener = listener;
             new Thread(() => AcceptLoop(listener)) { IsBackground = true, Name = "Mirror accept" }.Start();

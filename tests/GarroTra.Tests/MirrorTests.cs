@@ -247,5 +247,13 @@ namespace GarroTra.Tests
             }
             Assert.Equal(0, phone.Read(new byte[1], 0, 1));
         }
+
+        [Fact]
+        public void A_taken_port_is_logged_and_the_start_goes_on()
+        {
+            var second = new MirrorSocketServer(IPAddress.Loopback, _server.Port);
+            Assert.Null(Record.Exception(() => second.Start()));
+            second.Stop();
+        }
     }
 }
