@@ -8,7 +8,6 @@ namespace GarroTra.Core.Model
         public long Size { get; set; }
         /// <summary>SHA-256 of the installer, hex.</summary>
         public string Checksum { get; set; }
-        public bool Mandatory { get; set; }
         public string Notes { get; set; }
     }
 
