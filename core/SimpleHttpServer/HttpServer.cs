@@ -46,7 +46,6 @@ namespace SimpleHttpServer
         public int StatusCode { get; set; } = 200;
         public string ReasonPhrase { get; set; } = "OK";
         public string ContentType { get; set; } = "text/plain; charset=utf-8";
-        public Dictionary<string, string> Headers { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public byte[] Content { get; set; } = new byte[0];
         /// <summary>When set, sent instead of Content and disposed afterwards.</summary>
         public Stream ContentStream { get; set; }
@@ -251,10 +250,6 @@ namespace SimpleHttpServer
             head.Append($"HTTP/1.1 {response.StatusCode} {response.ReasonPhrase}\r\n");
             head.Append($"Content-Type: {response.ContentType}\r\n");
             head.Append($"Content-Length: {length}\r\n");
-            foreach (var header in response.Headers)
-            {
-                head.Append($"{header.Key}: {header.Value}\r\n");
-            }
             head.Append("Connection: close\r\n\r\n");
             var headBytes = Encoding.UTF8.GetBytes(head.ToString());
             stream.Write(headBytes, 0, headBytes.Length);

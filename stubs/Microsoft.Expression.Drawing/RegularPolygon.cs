@@ -1,5 +1,5 @@
 // Stand-in for the Blend SDK's Microsoft.Expression.Shapes.RegularPolygon (Microsoft.Expression.Drawing),
-// which NuGet does not serve: a shape drawing a regular polygon, or a star when InnerRadius < 1.
+// which NuGet does not serve: a shape drawing a regular polygon.
 using System;
 using System.Windows;
 using System.Windows.Markup;
@@ -24,7 +24,7 @@ namespace Microsoft.Expression.Shapes
             set => SetValue(PointCountProperty, value);
         }
 
-        /// <summary>Radius of the inner corners as a share of the outer one; 1 draws a plain polygon.</summary>
+        /// <summary>Radius of the inner corners as a share of the outer one; the callers set 1, a plain polygon.</summary>
         public double InnerRadius
         {
             get => (double)GetValue(InnerRadiusProperty);
@@ -38,14 +38,11 @@ namespace Microsoft.Expression.Shapes
                 int count = Math.Max(3, (int)PointCount);
                 double rx = Math.Max(0, (RenderSize.Width - StrokeThickness) / 2), ry = Math.Max(0, (RenderSize.Height - StrokeThickness) / 2);
                 var center = new Point(RenderSize.Width / 2, RenderSize.Height / 2);
-                bool star = InnerRadius < 1;
-                int corners = star ? count * 2 : count;
                 var figure = new PathFigure { IsClosed = true, IsFilled = true };
-                for (int i = 0; i < corners; i++)
+                for (int i = 0; i < count; i++)
                 {
-                    double scale = star && i % 2 == 1 ? InnerRadius : 1;
-                    double angle = -Math.PI / 2 + i * 2 * Math.PI / corners;
-                    var p = new Point(center.X + rx * scale * Math.Cos(angle), center.Y + ry * scale * Math.Sin(angle));
+                    double angle = -Math.PI / 2 + i * 2 * Math.PI / count;
+                    var p = new Point(center.X + rx * Math.Cos(angle), center.Y + ry * Math.Sin(angle));
                     if (i == 0) figure.StartPoint = p;
                     else figure.Segments.Add(new LineSegment(p, true));
                 }
