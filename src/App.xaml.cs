@@ -244,9 +244,9 @@ namespace GarroTra
                     File.Delete(fileName);
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                log.E(ex);
             }
 
 
@@ -322,9 +322,12 @@ namespace GarroTra
             try
             {
                 RegistryKey rk = Registry.LocalMachine;
-                if (rk.OpenSubKey(reg) != null)
+                using (RegistryKey key = rk.OpenSubKey(reg))
                 {
-                    isInstalled = true;
+                    if (key != null)
+                    {
+                        isInstalled = true;
+                    }
                 }
                 rk.Close();
             }
@@ -380,12 +383,17 @@ namespace GarroTra
             catch (Exception ex)
             {
                 log.E(ex);
+                this.Shutdown();
                 return;
             }
 
             string path = currentAssembly.Location;
             string updater = Path.Combine(releaseTemp, "GarroTra.Updater.exe");
-            if (!File.Exists(updater)) return;
+            if (!File.Exists(updater))
+            {
+                this.Shutdown();
+                return;
+            }
             var psi = new ProcessStartInfo(updater);
             psi.Verb = "runas";
             psi.CreateNoWindow = true;
@@ -421,13 +429,13 @@ namespace GarroTra
 
         private void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
-            // That COM error is marked handled, but execution still falls through to the report
-            // and the kill below.
+            // That COM error (the clipboard is busy) is only marked handled; the app goes on.
             var exx = e.Exception as System.Runtime.InteropServices.COMException;
             //0x800401D0
             if (exx != null && exx.ErrorCode == unchecked((int)0x800401D0))
             {
                 e.Handled = true;
+                return;
             }
             MessageBox.Show(e.Exception.ToString());
             if (e.Exception != null)
@@ -475,7 +483,7 @@ namespace GarroTra
             {
                 Directory.CreateDirectory(dir);
             }
-            File.WriteAllText(Path.Combine(dir, DateTime.Now.ToString("yyyyMMdd hhmmss") + ".txt"), content);
+            File.WriteAllText(Path.Combine(dir, DateTime.Now.ToString("yyyyMMdd HHmmss") + ".txt"), content);
         }
     }
 }

@@ -351,11 +351,13 @@ namespace GarroTra.CustomControl
 
         private void BitmapScreen_Closed(object sender, EventArgs e)
         {
+            // A cancelled capture releases the full-screen bitmap here as well.
+            bmpScreen.Dispose();
         }
         void BitmapScreen_Loaded(object sender, RoutedEventArgs e)
         {
-            this.Top = -(((this.ActualWidth - can.Width) / 2));
-            this.Left = -(((this.ActualHeight - can.Height) / 2));
+            this.Top = -(((this.ActualHeight - can.Height) / 2));
+            this.Left = -(((this.ActualWidth - can.Width) / 2));
 
         }
         void BitmapScreen_KeyDown(object sender, KeyEventArgs e)
@@ -400,9 +402,12 @@ namespace GarroTra.CustomControl
             {
                 Rect rect = screen.SelectRect;//调整后截屏区域
                 // A zero-width or zero-height selection returns without saving or closing, so the
-                // window stays open.
+                // window stays open and a later confirm can still save.
                 if (rect.Width == 0 || rect.Height == 0)//截屏区域无效时不保存
+                {
+                    _isHandle = false;
                     return;
+                }
                 // The selection is in device-independent units while bmpScreen holds physical
                 // pixels, so both are scaled by the main window's device transform.
                 var source = System.Windows.PresentationSource.FromVisual(System.Windows.Application.Current.MainWindow);
@@ -441,8 +446,8 @@ namespace GarroTra.CustomControl
                 img.Save(savePath, System.Drawing.Imaging.ImageFormat.Bmp);
                 img.Dispose();
             }
-            // The full-screen capture is disposed only here, so it stays usable for every cancel
-            // and retry until a save succeeds.
+            // The full-screen capture stays usable for every cancel and retry until a save
+            // succeeds; closing the window disposes it too.
             bmpScreen.Dispose();
             ///保存剪贴图
             ClipboardHelper.SetImage(savePath);

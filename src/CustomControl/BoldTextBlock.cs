@@ -29,6 +29,7 @@ namespace GarroTra.CustomControl
         {
             if (string.IsNullOrEmpty(OriginalText))
             {
+                this.Inlines.Clear();
                 return;
             }
             // Split does not tell the two markers apart. Segments simply alternate, starting with

@@ -18,7 +18,8 @@ namespace GarroTra.CustomControl
 
             if (mods == ModifierKeys.Control || mods == ModifierKeys.Alt)
             {
-                if (e.Key == Key.Enter || e.Key == Key.Return)
+                // Under Alt, Enter arrives as Key.System with the key itself in SystemKey.
+                if (e.Key == Key.Enter || e.Key == Key.Return || e.SystemKey == Key.Enter)
                 {
                     var idx = this.CaretIndex;
                     var newText = this.Text.Substring(0, idx) + Environment.NewLine + this.Text.Substring(idx);

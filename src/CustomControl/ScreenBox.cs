@@ -246,9 +246,9 @@ namespace GarroTra.CustomControl
 
                 if (top + this.Height > screen_height) top = screen_height - this.Height;
 
-                // A negative result skips this move entirely and prntPoint is not advanced, so the
-                // next move is still measured from the last applied point.
-                if (left < 0 || top < 0) return;
+                // Clamp to the left/top edge as well, so a fast drag stops at zero.
+                if (left < 0) left = 0;
+                if (top < 0) top = 0;
                 Canvas.SetLeft(this, left);
                 Canvas.SetTop(this, top);
 

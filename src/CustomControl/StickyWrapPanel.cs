@@ -49,10 +49,10 @@ namespace GarroTra.CustomControl
                     element.Measure(infinateSize);
                     Size desiredSize = element.DesiredSize;
 
-                    if (desiredSize.Width + totalWidth > width)
+                    // A first item wider than the panel stays on its own first row, as Max() on
+                    // an empty row would throw.
+                    if (desiredSize.Width + totalWidth > width && maxHeights.Count > 0)
                     {
-                        // Max() on an empty list throws, so this relies on a first item never
-                        // overflowing an empty row.
                         double maxHeight = maxHeights.Max();
                         maxHeights.Clear();
                         totalHeight += maxHeight;
@@ -72,7 +72,7 @@ namespace GarroTra.CustomControl
 
                 // Sticky item wraps only when its desired width does not fit; the stretched width
                 // given in arrange is not used here.
-                if (stickyItemSized.Width + totalWidth > width)
+                if (stickyItemSized.Width + totalWidth > width && maxHeights.Count > 0)
                 {
                     double maxHeight = maxHeights.Max();
                     maxHeights.Clear();
@@ -83,9 +83,15 @@ namespace GarroTra.CustomControl
 
                 totalHeight += maxHeights.Max();
             }
+            else if (maxHeights.Count > 0)
+            {
+                // Without a sticky item the last row's height still counts.
+                totalHeight += maxHeights.Max();
+            }
 
-            // Always claims the full available width, not the widest row.
-            return new Size(width, totalHeight);
+            // Claims the full available width, not the widest row; with unlimited width everything
+            // is one row, and that row's width is the size.
+            return new Size(double.IsInfinity(width) ? totalWidth + (this.StickyItem?.DesiredSize.Width ?? 0) : width, totalHeight);
         }
 
         protected override Size ArrangeOverride(Size finalSize)
@@ -101,7 +107,7 @@ namespace GarroTra.CustomControl
                 if (element != this.StickyItem)
                 {
                     Size desiredSize = element.DesiredSize;
-                    if (currentX + desiredSize.Width > width)
+                    if (currentX + desiredSize.Width > width && maxHeights.Count > 0)
                     {
                         double maxHeight = maxHeights.Max();
                         maxHeights.Clear();
@@ -122,7 +128,7 @@ namespace GarroTra.CustomControl
                 // With no other children the sticky item's own height is the row height.
                 double maxHeight = maxHeights.Count == 0 ? desiredSize.Height : maxHeights.Max();
 
-                if (desiredSize.Width + currentX > width)
+                if (desiredSize.Width + currentX > width && maxHeights.Count > 0)
                 {
                     currentY += maxHeight;
                     currentX = 0;

@@ -88,6 +88,7 @@ namespace GarroTra.View
             // units wide gives a 150 wide box, while height is used unscaled.
             System.Drawing.Font drawFont = new System.Drawing.Font(artboardTextBox.FontFamily.ToString(), (float)artboardTextBox.FontSize);
             System.Drawing.Size size = Forms.TextRenderer.MeasureText(artboardTextBox.Text, drawFont);
+            drawFont.Dispose();
             artboardTextBox.Width = size.Width*0.75f;
             artboardTextBox.Height = size.Height;
         }

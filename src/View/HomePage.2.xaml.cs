@@ -49,10 +49,6 @@ namespace GarroTra.View
 
         }
 
-        /// <summary>
-        /// The three page-level actions are static, so every instance built here adds a handler
-        /// that nothing in this file removes.
-        /// </summary>
         public HomePageViewModel(HomePage homePage)
         {
             SetDispatcher(homePage.Dispatcher);
@@ -62,10 +58,6 @@ namespace GarroTra.View
             ShowMirrorFromPhoneCommand = new RelayCommand(execShowMirrorFromPhone);
             ShowMirrortoTVCommand = new RelayCommand(execShowMirrortoTV);
             ShowTransferPageCommand = new RelayCommand(execShowTransferPage);
-
-            SingleMirror.WiFiModeGuide.ShowHomePageAction += execShowHomePage;
-            SingleMirror.TransferPage.ShowHomePageAction += execShowHomePage;
-            PCToTVPage.ShowHomePageAction += execShowHomePage;
         }
 
         public bool ShowNoWifiTips
@@ -245,11 +237,16 @@ namespace GarroTra.View
         public RelayCommand ShowTransferPageCommand { get; set; }
 
         /// <summary>
-        /// Subscribes to the address, server-list and QR events; unInitWiFi must remove the same
-        /// handlers or this instance stays attached to the static events.
+        /// Subscribes to the address, server-list and QR events and the pages' static back
+        /// actions; unInitWiFi must remove the same handlers or this instance stays attached to
+        /// the static events.
         /// </summary>
         public void initWiFi()
         {
+            SingleMirror.WiFiModeGuide.ShowHomePageAction += execShowHomePage;
+            SingleMirror.TransferPage.ShowHomePageAction += execShowHomePage;
+            PCToTVPage.ShowHomePageAction += execShowHomePage;
+
             Task.Run(() =>
             {
                 updateNetwork();
@@ -275,6 +272,9 @@ namespace GarroTra.View
 
         public void unInitWiFi()
         {
+            SingleMirror.WiFiModeGuide.ShowHomePageAction -= execShowHomePage;
+            SingleMirror.TransferPage.ShowHomePageAction -= execShowHomePage;
+            PCToTVPage.ShowHomePageAction -= execShowHomePage;
             IPHelper.NetworkAddressChanged -= IPHelper_NetworkAddressChanged;
             ServerManager.OnHttpServerListUpdated -= updateNetwork;
             QRCodeService.Instance.QRCodeChanged -= Instance_QRCodeChanged;

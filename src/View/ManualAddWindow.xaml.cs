@@ -41,7 +41,8 @@ namespace GarroTra.View
         private void BtnOK_Click(object sender, RoutedEventArgs e)
         {
             int port;
-            if (!int.TryParse(TbxPort.Text, out port))
+            // A port that is no number, or none a TV can listen on, falls back to 6001.
+            if (!int.TryParse(TbxPort.Text, out port) || port <= IPEndPoint.MinPort || port > IPEndPoint.MaxPort)
             {
                 port = 6001;
             }
@@ -100,8 +101,7 @@ namespace GarroTra.View
                     if (tbx.CaretIndex == 0)
                     {
                         SetTbxFocus(tbx, false, false);
-                        // nextTbx keeps the last box moved to, so when there is no previous box it
-                        // can still point at an earlier target.
+                        // nextTbx is null when there is no previous box, so the focus stays put.
                         if (nextTbx != null && nextTbx.Text.Length > 0)
                         {
                             nextTbx.Select(nextTbx.Text.Length, 0);
@@ -201,7 +201,7 @@ namespace GarroTra.View
 
         /// <summary>
         /// isBack true means forward; the index limits keep the move inside the four boxes, and
-        /// outside them the earlier nextTbx is reused.
+        /// past them nextTbx is null and the focus stays put.
         /// </summary>
         public void SetTbxFocus(TextBox curretTbx, bool isBack, bool isSelectAll)
         {
@@ -211,6 +211,7 @@ namespace GarroTra.View
                 {
                     TbxIP, TbxIP1, TbxIP2, TbxIP3
                 };
+                nextTbx = null;
                 if (isBack)
                 {
                     int index = tbxIpList.IndexOf(curretTbx);

@@ -13,6 +13,7 @@ using System.Net;
 using GarroTra.Utilities;
 using GarroTra.Service;
 using System.IO;
+using System.Threading.Tasks;
 
 namespace GarroTra.View
 {
@@ -107,47 +108,50 @@ namespace GarroTra.View
                     AnalyticsHelper.TrackPageView(AnalyticsHelper.Screens.PCToTVConnectingPage);
 
                     break;
-                // This runs on the calling thread and performs a blocking HTTP GET to the TV, so
-                // the UI can stall until the request completes or times out.
+                // The HTTP GET to the TV blocks until it completes or times out, so the report
+                // runs on a worker thread and the UI does not stall.
                 case MirrorUIStatus.FailToConnect:
                     AnalyticsHelper.TrackPageView(AnalyticsHelper.Screens.PCToTVFailToConnect);
 
-                    string ssid = NetworkUtils.GetWiFiName();
-                    if (string.IsNullOrEmpty(ssid))
+                    Task.Run(() =>
                     {
-                        ssid = NetworkUtils.GetNetworkName();
-                    }
-                    string targetUrl = "http://" + MirrorManager.Instance.Service.targetInfo?.Host + ":6001";
-
-                    string rspContent = string.Empty;
-                    try
-                    {
-                        HttpWebRequest myReq = (HttpWebRequest)WebRequest.Create(targetUrl);
-                        using (HttpWebResponse response = (HttpWebResponse)myReq.GetResponse())
+                        string ssid = NetworkUtils.GetWiFiName();
+                        if (string.IsNullOrEmpty(ssid))
                         {
-                            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
-                            {
-                                rspContent = reader.ReadToEnd();
-                            }
-                            response.Close();
+                            ssid = NetworkUtils.GetNetworkName();
                         }
-                    }
-                    catch (Exception ex)
-                    {
-                        // On failure the exception text goes into the report in place of a
-                        // response body, so the diagnostics always carry something.
-                        rspContent = ex.Message;
-                    }
+                        string targetUrl = "http://" + MirrorManager.Instance.Service.targetInfo?.Host + ":6001";
 
-                    UserDataCollection.Instance.SendUserData(UserDataType.FailToConnectTV,
-                        fromPCModeViewModel.Host,
-                        MirrorManager.Instance.Service.targetInfo?.Host,
-                        ssid,
-                        MirrorManager.Instance.Service.targetInfo?.SSID,
-                        MirrorManager.Instance.Service.targetInfo?.DeviceType,
-                        MirrorManager.Instance.Service.targetInfo?.IsAddManually,
-                        MirrorManager.Instance.Service.targetInfo?.ClientInfo?.version,
-                        rspContent);
+                        string rspContent = string.Empty;
+                        try
+                        {
+                            HttpWebRequest myReq = (HttpWebRequest)WebRequest.Create(targetUrl);
+                            using (HttpWebResponse response = (HttpWebResponse)myReq.GetResponse())
+                            {
+                                using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                                {
+                                    rspContent = reader.ReadToEnd();
+                                }
+                                response.Close();
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            // On failure the exception text goes into the report in place of a
+                            // response body, so the diagnostics always carry something.
+                            rspContent = ex.Message;
+                        }
+
+                        UserDataCollection.Instance.SendUserData(UserDataType.FailToConnectTV,
+                            fromPCModeViewModel.Host,
+                            MirrorManager.Instance.Service.targetInfo?.Host,
+                            ssid,
+                            MirrorManager.Instance.Service.targetInfo?.SSID,
+                            MirrorManager.Instance.Service.targetInfo?.DeviceType,
+                            MirrorManager.Instance.Service.targetInfo?.IsAddManually,
+                            MirrorManager.Instance.Service.targetInfo?.ClientInfo?.version,
+                            rspContent);
+                    });
 
                     break;
                 case MirrorUIStatus.Mirroring:

@@ -31,6 +31,7 @@ namespace GarroTra.View
 	{
 		private bool _isUseEncode;
 		private string mClientId = "";
+		private Log _log = new Log("RenderWindow");
 
 		public readonly Size DefaultWindowSize = new Size(360, 755);
 		public readonly Size DefaultImageSize = new Size(360, 640);
@@ -120,7 +121,15 @@ namespace GarroTra.View
 					RenderWindowManager.RenderWindowList.RemoveAll(o => o.ClientId == this._renderViewModel.ClientId);
 				}
 
-				ScreenMirrorManager.Instance.Stop(this._renderViewModel.ClientId, IsCloseByClick);
+				// A failed stop is logged, and the window count below still goes down.
+				try
+				{
+					ScreenMirrorManager.Instance.Stop(this._renderViewModel.ClientId, IsCloseByClick);
+				}
+				catch (Exception ex)
+				{
+					_log.E(ex);
+				}
 
 				// Index counts the open render windows. When the last one closes, system sleep is
 				// allowed again and the main window goes back to setup and disconnects.
@@ -147,7 +156,9 @@ namespace GarroTra.View
 				}
 			}
 			catch (Exception ex)
-			{ }
+			{
+				_log.E(ex);
+			}
 		}
 
 		private void RenderWindow_SizeChanged(object sender, SizeChangedEventArgs e)

@@ -68,8 +68,8 @@ namespace GarroTra.View
                 _log.E(string.Format("Can't find RenderWindow,clientId:{0}", clientId));
                 return;
             }
-            // Closing does not remove the entry; only StopAll clears the list, so a later Show for
-            // the same clientId finds the closed window.
+            // RenderWindow_Closed removes the entry, so a later Show for the same clientId builds
+            // a new window.
             info.Window.IsCloseByClick = isCloseByClick;
             info.Window.Close();
         }
