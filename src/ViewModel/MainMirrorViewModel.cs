@@ -82,6 +82,7 @@ namespace GarroTra.ViewModel
                 _1001TVsUPNPServer.Instance.Start();
                 UPNPSearchHelper.Instance.BeginSearch();
             });
+            mTimer?.Dispose();
             mTimer = new Timer(timer_OnTime, null, 0, 1500);
 
         }
@@ -141,10 +142,17 @@ namespace GarroTra.ViewModel
 
         /// <summary>
         /// Unsubscribes mirror events before stopping the services, so their shutdown does not call
-        /// back into this view model.
+        /// back into this view model. Closing the main window calls it twice (close_Click, then
+        /// MainWindow_Closed); only the first call after Init stops anything.
         /// </summary>
         public void UnInit()
         {
+            if (mTimer == null)
+            {
+                return;
+            }
+            mTimer.Dispose();
+            mTimer = null;
             unInitMirror();
             SSDPHelper.Instance.Stop();
             FileTransferHelper.Instance.Stop();
