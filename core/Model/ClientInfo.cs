@@ -28,7 +28,7 @@ namespace GarroTra.Core.Model
 
     public class VideoCapabilities
     {
-        public double min_frame_rate { get; set; }
+        public double min_mirror_size { get; set; }
         public double max_mirror_size { get; set; } = 1;
         public List<double> except_mirror_size { get; set; }
     }

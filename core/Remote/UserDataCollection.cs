@@ -101,9 +101,12 @@ namespace CalraRio.Core.Remote
             }
         }
 
-        /// <summary>The older feedback form's send: the same post as the feedback window's, without pictures.</summary>
-        public Task<string> SendUserFeedbackAsync(UserFeedback feedback, string logZip) =>
-            ServerAPI.Instance.SendUserFeedbackAsync(feedback.Content, new string[0], feedback.Contact, logZip);
+        /// <summary>
+        /// The older feedback form's send: the same post as the feedback window's; its pictures go as
+        /// parts of their own when it sends no log zip (else they are inside the zip), null for none.
+        /// </summary>
+        public Task<string> SendUserFeedbackAsync(UserFeedback feedback, string logZip, IEnumerable<string> pictures) =>
+            ServerAPI.Instance.SendUserFeedbackAsync(feedback.Content, pictures ?? new string[0], feedback.Contact, logZip);
 
         private static async Task<bool> PostAsync(string json)
         {

@@ -1,6 +1,7 @@
 using CalraRio.Core.Remote;
 using Microsoft.Win32;
 using GarroTra.Core.Remote;
+using GarroTra.Service;
 using GarroTra.Utility;
 using GarroTra.View;
 using System;
@@ -619,8 +620,8 @@ namespace GarroTra.ViewModel
         }
         private void execScreenshot()//스크린샷
         {
-            // Any failure here, whether rendering, the dialog or writing the file, is swallowed,
-            // so the user gets no error and no file.
+            // Any failure here, whether rendering, the dialog or writing the file, is shown to
+            // the user.
             try
             {
                 // The statistics event is sent before the dialog is shown, so it counts openings
@@ -638,8 +639,8 @@ namespace GarroTra.ViewModel
                 RenderTargetBitmap renderTargetBitmap = new RenderTargetBitmap(Convert.ToInt32(renderViewModel._win.imgGrid.ActualWidth), Convert.ToInt32(renderViewModel._win.imgGrid.ActualHeight), 0, 0, PixelFormats.Default);
                 renderTargetBitmap.Render(renderViewModel._win.img);
 
-                // Whatever extension the user chooses in the dialog, the file is written with the
-                // BMP encoder.
+                // The frame is collected here; the file is written with the encoder of the
+                // extension the user chooses in the dialog.
                 BmpBitmapEncoder bitmapEncoder = new BmpBitmapEncoder();
 
                 // This render must come after the image render; if the order were swapped, the
@@ -653,16 +654,19 @@ namespace GarroTra.ViewModel
                 sfd.FileName = $"1001TVs-{DateTime.Now.ToString("yyyyMMdd-HHmmssffff")}";
                 if (sfd.ShowDialog(renderViewModel._win) == true)
                 {
+                    string extension = System.IO.Path.GetExtension(sfd.FileName).ToLower();
+                    BitmapEncoder encoder = extension == ".png" ? new PngBitmapEncoder() : extension == ".jpg" ? (BitmapEncoder)new JpegBitmapEncoder() : new BmpBitmapEncoder();
+                    encoder.Frames.Add(bitmapEncoder.Frames[0]);
                     using (FileStream fileStream = new FileStream(sfd.FileName, FileMode.Create, FileAccess.Write))
                     {
-                        bitmapEncoder.Save(fileStream);
+                        encoder.Save(fileStream);
                         fileStream.Close();
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                MessageBoxService.Instance.Show(ex.Message);
             }
 
 

@@ -186,8 +186,8 @@ namespace GarroTra.ViewModel
                     }
                     var feedback = new UserFeedback(Content, Contact);
                     // When logs are not included, logfilePath stays empty and no archive is built,
-                    // so images are sent only inside the log zip.
-                    id = await UserDataCollection.Instance.SendUserFeedbackAsync(feedback, logfilePath);
+                    // so the images are sent as parts of their own.
+                    id = await UserDataCollection.Instance.SendUserFeedbackAsync(feedback, logfilePath, this.UploadLogFile ? null : this.Pictures);
                     AnalyticsHelper.TrackEvent("Feedback", "Send", "", id);
                     w.Close();
                 }
@@ -231,9 +231,8 @@ namespace GarroTra.ViewModel
             // The name holds only hours, minutes and seconds, so screenshots taken in the same
             // second share one file.
             FileInfo result = new FileInfo(Path.Combine(Path.GetTempPath(), ConstantValues.ProductName+ " " + DateTime.Now.ToString("HH-mm-ss") + ".png"));
-            // OpenWrite does not truncate, so writing over a longer file of the same name leaves
-            // its trailing bytes behind.
-            using (FileStream line = result.OpenWrite())
+            // Create truncates, so a longer file of the same name leaves no trailing bytes.
+            using (FileStream line = result.Create())
             {
                 encoder.Save(line);
             }

@@ -377,15 +377,18 @@ namespace GarroTra.ViewModel
                     {
                         waveFormat = WaveFormat.CreateIeeeFloatWaveFormat(audioInfo.sampleRate, audioInfo.channels);
                     }
-                    var waveStream = new RawWaveStream(audioDataProcess, waveFormat);
-                    WaveOutEvent WaveOut = new WaveOutEvent();
-                    WaveOut.Init(waveStream);
-                    WaveOut.Play();
-                    while (WaveOut.PlaybackState == PlaybackState.Playing && IsMirroring == true)
+                    // Both are disposed when the thread leaves, an Init or Play that throws included.
+                    using (var waveStream = new RawWaveStream(audioDataProcess, waveFormat))
+                    using (WaveOutEvent WaveOut = new WaveOutEvent())
                     {
-                        Thread.Sleep(500);
+                        WaveOut.Init(waveStream);
+                        WaveOut.Play();
+                        while (WaveOut.PlaybackState == PlaybackState.Playing && IsMirroring == true)
+                        {
+                            Thread.Sleep(500);
+                        }
+                        WaveOut.Dispose();
                     }
-                    WaveOut.Dispose();
                 }
                 catch (Exception exc)
                 {

@@ -252,9 +252,9 @@ namespace GarroTra.ViewModel
             // Named by time to the second only, so two screenshots within one second share a file.
             var fileInfo = new FileInfo(Path.Combine(Path.GetTempPath(), ConstantValues.ProductName + " " + DateTime.Now.ToString("HH-mm-ss") + ".png"));
 
-            // OpenWrite does not truncate; a shorter PNG over an older same-named file leaves
-            // trailing bytes.
-            using (var stream = fileInfo.OpenWrite())
+            // Create truncates, so a shorter PNG over an older same-named file leaves no trailing
+            // bytes.
+            using (var stream = fileInfo.Create())
             {
                 encoder.Save(stream);
             }

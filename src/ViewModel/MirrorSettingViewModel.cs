@@ -116,7 +116,7 @@ namespace GarroTra.ViewModel
                 SetProperty(ref _autoRestoreCustomSizeAfterRotation, value);
                 Task.Run(() =>
                 {
-                    AnalyticsHelper.TrackEvent("Setting", "ChangeAutoStart", value.ToString(), "0");
+                    AnalyticsHelper.TrackEvent("Setting", "ChangeAutoRestoreCustomSize", value.ToString(), "0");
                     SettingManager.Instance.Save();
                 });
             }

@@ -109,7 +109,7 @@ namespace GarroTra.ViewModel
         {
             get
             {
-                if (TargetInfo == null || string.IsNullOrEmpty(TargetInfo.DeviceName))
+                if (TargetInfo == null || string.IsNullOrEmpty(TargetInfo.SSID))
                 {
                     return ResourceHelper.LoadString("IDS_UNKNOWN");
                 }
@@ -313,16 +313,21 @@ namespace GarroTra.ViewModel
                     // travel in a header value.
                     req.Headers.Add("Name", HttpUtility.UrlEncode(ConstantValues.MachineName));
                     req.Headers.Add("Type", "2"); // windows 
-                    HttpWebResponse res = (HttpWebResponse)req.GetResponse();
-                    Stream resStream = res.GetResponseStream();
-                    StreamReader streamReader = new StreamReader(resStream);
-                    // The reply uses hyphenated keys, which cannot be member names. They are
-                    // renamed to match Device_Name and Device_Id before deserializing.
-                    FileSendResultInfo<_1001TVsPairResult> result = JsonHelper.Deserialize<FileSendResultInfo<_1001TVsPairResult>>(
-                        streamReader.ReadToEnd().Replace("\"Device-Name\"", "\"Device_Name\"").Replace("\"Device-Id\"", "\"Device_Id\""));
-                    resStream.Close();
-                    streamReader.Close();
-                    res.Close();
+                    FileSendResultInfo<_1001TVsPairResult> result;
+                    // The response, its stream and the reader are closed on every path, a reply
+                    // that fails to read or parse included.
+                    using (HttpWebResponse res = (HttpWebResponse)req.GetResponse())
+                    using (Stream resStream = res.GetResponseStream())
+                    using (StreamReader streamReader = new StreamReader(resStream))
+                    {
+                        // The reply uses hyphenated keys, which cannot be member names. They are
+                        // renamed to match Device_Name and Device_Id before deserializing.
+                        result = JsonHelper.Deserialize<FileSendResultInfo<_1001TVsPairResult>>(
+                            streamReader.ReadToEnd().Replace("\"Device-Name\"", "\"Device_Name\"").Replace("\"Device-Id\"", "\"Device_Id\""));
+                        resStream.Close();
+                        streamReader.Close();
+                        res.Close();
+                    }
 
                     name = result.result.Device_Name;
                     // Any positive pair_result counts as accepted, and zero or a negative value
@@ -362,6 +367,9 @@ namespace GarroTra.ViewModel
                     _tvDevice = device;
                     TargetInfo = device.targetInfo;
                     OnPropertyChanged("DeviceName");
+                    OnPropertyChanged("DeviceHost");
+                    OnPropertyChanged("DeviceNetworkName");
+                    OnPropertyChanged("IsPlaySoundVisible");
                     Navigate(MirrorUIStatus.Connecting);
                     string deviceName;
 
@@ -392,6 +400,11 @@ namespace GarroTra.ViewModel
                             refuseWindow.ShowDialog();
                         }));
                         Navigate(MirrorUIStatus.ReadyForMirror);
+                    }
+                    else
+                    {
+                        // The pair request failed (no answer, or a reply that could not be read).
+                        Navigate(MirrorUIStatus.FailToConnect);
                     }
                 });
             }
@@ -521,12 +534,12 @@ namespace GarroTra.ViewModel
         }
 
         /// <summary>
-        /// Lock on Devices so this check does not run while another lock holder on Devices changes
-        /// the list.
+        /// Runs on the UI thread, which owns Devices, so the check does not run while the list is
+        /// being changed.
         /// </summary>
         private void Instance_OnSearchCompleted()
         {
-            lock (Devices)
+            Invoke(new Action(() =>
             {
                 if (!Devices.Any(x => !x.IsAddManually))
                 {
@@ -537,7 +550,7 @@ namespace GarroTra.ViewModel
                     }
                     AnalyticsHelper.TrackSimpleEvent("PCToTV", "NoDeviceFound");
                 }
-            }
+            }));
         }
 
         private void uninit()

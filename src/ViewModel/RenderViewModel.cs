@@ -301,9 +301,9 @@ namespace GarroTra.ViewModel
 
             _mirrorSizePercent = dataInfo.mirror_size_percent;
 
-            // Reads TargetClient.type before the null check inside the loop below, so a missing
-            // TargetClient throws here first.
-            _fromTarget = MultiWindowSettingManager.Instance.GetWindowSettingInfo(ClientId).TargetClient.type;
+            // A missing TargetClient keeps the default type; the loop below then marks every
+            // rating unsupported.
+            _fromTarget = MultiWindowSettingManager.Instance.GetWindowSettingInfo(ClientId).TargetClient?.type ?? _fromTarget;
 
             _isPortrait = dataInfo.is_portrait;
 
@@ -312,15 +312,16 @@ namespace GarroTra.ViewModel
                 if (MultiWindowSettingManager.Instance.GetWindowSettingInfo(ClientId).TargetClient == null)
                 {
                     item.IsSupport = false;
+                    continue;
                 }
 
                 VideoCapabilities VideoCapacity = MultiWindowSettingManager.Instance.GetWindowSettingInfo(ClientId).TargetClient.video_capabilities;
 
                 // A rating is refused only when codec_info is present and the rate falls below
-                // min_frame_rate, rises above max_mirror_size, or appears in except_mirror_size. A
+                // min_mirror_size, rises above max_mirror_size, or appears in except_mirror_size. A
                 // null except list counts as no exclusions.
                 if (dataInfo.codec_info != null &&
-                    ((item.Rate < VideoCapacity.min_frame_rate) ||
+                    ((item.Rate < VideoCapacity.min_mirror_size) ||
                     (item.Rate > VideoCapacity.max_mirror_size) ||
                     (VideoCapacity.except_mirror_size?.Any(o => o == item.Rate) ?? false)))
                 {
@@ -450,7 +451,7 @@ namespace GarroTra.ViewModel
 
         /// <summary>
         /// Runs on the render thread. ImageSource is assigned from here, and the decoded frame is
-        /// created on this thread.
+        /// created on this thread and frozen.
         /// </summary>
         void render(byte[] data)
         {
@@ -478,6 +479,8 @@ namespace GarroTra.ViewModel
                     var frame = dec.Frames[0];
                     if (frame != null)
                     {
+                        // Frozen, so the UI thread may use the frame this thread decoded.
+                        frame.Freeze();
                         ImageSource = frame;
                     }
                 }

@@ -103,10 +103,11 @@ namespace GarroTra.ViewModel
 
         /// <summary>
         /// Detaches the static events attached in init. Without this, the static SettingManager
-        /// events keep this view model alive. The QRCodeChanged handler is not detached here.
+        /// events and QRCodeService keep this view model alive.
         /// </summary>
         public void unInit()
         {
+            QRCodeService.Instance.QRCodeChanged -= Instance_QRCodeChanged;
             SettingManager.OnPairDeviceListUpdated -= updateDeviceList;
             SettingManager.OnDownloadListUpdated -= updateDownloadList;
             OnReceiveFileInfoListUpdated -= updateTransferFile;
@@ -773,11 +774,11 @@ namespace GarroTra.ViewModel
                 foreach (FileInfo file in files)
                 {
                     // Stops adding files once 100 non-folder entries are in the whole list, across
-                    // all recursion levels. A folder that stops early still gets no entry of its
-                    // own, because the return skips the code below.
+                    // all recursion levels. A folder that stops early still gets its own entry
+                    // below, so the files already queued can be browsed.
                     if (list.FindAll(o => !o.is_folder).Count >= 100)
                     {
-                        return;
+                        break;
                     }
                     else
                     {

@@ -128,7 +128,7 @@ namespace GarroTra.Tests
             File.WriteAllBytes(pictures[1], new byte[] { 4, 5 });
 
             var id = await ServerAPI.Instance.SendUserFeedbackAsync("画面卡顿\nline 2", pictures, "a@b.c", zip);
-            var second = await UserDataCollection.Instance.SendUserFeedbackAsync(new UserFeedback("old form", "c@d.e"), "");
+            var second = await UserDataCollection.Instance.SendUserFeedbackAsync(new UserFeedback("old form", "c@d.e"), "", pictures);
 
             var stored = Path.Combine(_vendor.Folder, "feedback", id);
             Assert.Equal("画面卡顿\nline 2", File.ReadAllText(Path.Combine(stored, "content.txt")));
@@ -140,6 +140,8 @@ namespace GarroTra.Tests
             Assert.Equal(File.ReadAllBytes(zip), File.ReadAllBytes(Path.Combine(stored, "log", "log.zip")));
             Assert.NotEqual(id, second);
             Assert.Equal("old form", File.ReadAllText(Path.Combine(_vendor.Folder, "feedback", second, "content.txt")));
+            // The older form without its log zip still sends its pictures.
+            Assert.Equal(File.ReadAllBytes(pictures[1]), File.ReadAllBytes(Path.Combine(_vendor.Folder, "feedback", second, "picture", Path.GetFileName(pictures[1]))));
         }
 
         [Fact]
