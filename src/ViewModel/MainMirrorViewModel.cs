@@ -387,7 +387,6 @@ namespace GarroTra.ViewModel
                         {
                             Thread.Sleep(500);
                         }
-                        WaveOut.Dispose();
                     }
                 }
                 catch (Exception exc)

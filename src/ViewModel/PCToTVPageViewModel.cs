@@ -324,9 +324,6 @@ namespace GarroTra.ViewModel
                         // renamed to match Device_Name and Device_Id before deserializing.
                         result = JsonHelper.Deserialize<FileSendResultInfo<_1001TVsPairResult>>(
                             streamReader.ReadToEnd().Replace("\"Device-Name\"", "\"Device_Name\"").Replace("\"Device-Id\"", "\"Device_Id\""));
-                        resStream.Close();
-                        streamReader.Close();
-                        res.Close();
                     }
 
                     name = result.result.Device_Name;
