@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Forms=System.Windows.Forms;
 using Drawing = System.Drawing;
-using ArtboardToolType = GarroTra.ViewModel.ToolType;
 namespace GarroTra.View
 {
     /// <summary>
@@ -52,7 +51,7 @@ namespace GarroTra.View
         {
             // Editing is only reopened in pointer mode, so a double click with a drawing tool does
             // not start typing.
-            if (artboardToolViewModel.currentTool == ArtboardToolType.None)
+            if (artboardToolViewModel.currentTool == ToolType.Mouse)
             {
                 artboardTextBox.IsReadOnly = false;
                 artboardTextBox.Focus();
@@ -106,7 +105,7 @@ namespace GarroTra.View
 
             // Dragging starts only for a locked note in pointer mode, so clicks while editing
             // still place the caret.
-            if(artboardTextBox.IsReadOnly==true&& artboardToolViewModel.currentTool == ArtboardToolType.None)//如果是已经输入过内容了，并且是鼠标模式
+            if(artboardTextBox.IsReadOnly==true&& artboardToolViewModel.currentTool == ToolType.Mouse)//如果是已经输入过内容了，并且是鼠标模式
             {
                 Control control = sender as Control;
                 _isMouseDown = true;
@@ -132,7 +131,7 @@ namespace GarroTra.View
         {
             // Assumes mouse down already installed a TranslateTransform, which holds whenever the
             // drag flag is set.
-            if (_isMouseDown&& artboardToolViewModel.currentTool == ArtboardToolType.None)
+            if (_isMouseDown&& artboardToolViewModel.currentTool == ToolType.Mouse)
             {
                 Control control = sender as Control;
                 // Offset equals start offset plus pointer travel, e.g. start (10,5) and travel
@@ -145,7 +144,7 @@ namespace GarroTra.View
         }
         private void TextBox_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            if (_isMouseDown&& artboardToolViewModel.currentTool == ArtboardToolType.None)
+            if (_isMouseDown&& artboardToolViewModel.currentTool == ToolType.Mouse)
             {
                 Control control = sender as Control;
                 _isMouseDown = false;
@@ -158,7 +157,7 @@ namespace GarroTra.View
             // The current tool name is pushed to the view model on every entry so bindings can
             // react to the active tool.
             artboardTextViewModel.TbxToolType = artboardToolViewModel.currentTool.ToString();
-            if (artboardToolViewModel.currentTool == ArtboardToolType.None)
+            if (artboardToolViewModel.currentTool == ToolType.Mouse)
             {
                 
                 // Re-enabling on hover undoes the disable from LostFocus so a locked note can

@@ -337,10 +337,10 @@ namespace GarroTra.View
 
 		private void ArtToolPop_MouseLeave(object sender, MouseEventArgs e)
 		{
-			if (artboardToolViewModel.currentTool == ToolType.Widgets)
+			if (artboardToolViewModel.currentTool == ToolType.Mouse)
 			{
 				// Removing before adding keeps at most one subscription. Double-click is restored
-				// only when the Widgets tool is active.
+				// only when the mouse tool is active.
 				this.MouseDoubleClick -= MainWindow_MouseDoubleClick;
 				this.MouseDoubleClick += MainWindow_MouseDoubleClick;
 			}
@@ -459,7 +459,7 @@ namespace GarroTra.View
                 this.MouseDown += artboardToolViewModel.MainCanvas_TextBox;
 			}
 
-            if (artboardToolViewModel.currentTool == ToolType.Widgets)
+            if (artboardToolViewModel.currentTool == ToolType.Mouse)
             {
 				artboardToolViewModel.artboardTexts.FindAll(c => !c.artboardTextBox.IsEnabled).ForEach(c => c.artboardTextBox.IsEnabled = true);
 			}

@@ -1,14 +1,11 @@
 namespace GarroTra.ViewModel
 {
     /// <summary>
-    /// The drawing tools of the mirror window. The pointer tool goes by three names in the code
-    /// (Mouse, Widgets, None); they are one value.
+    /// The drawing tools of the mirror window; Mouse is the pointer tool, which draws nothing.
     /// </summary>
     public enum ToolType
     {
         Mouse,
-        Widgets = Mouse,
-        None = Mouse,
         Brush,
         Rect,
         Ellipse,
