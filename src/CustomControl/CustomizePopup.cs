@@ -24,9 +24,9 @@ namespace GarroTra.CustomControl
         {
             // The arrows are found in the visual tree, which exists only once the child is
             // rendered, so this runs on Opened.
-            var path = this.GetChildren<Microsoft.Expression.Shapes.RegularPolygon>(this.Child, "arrowTop").FirstOrDefault();
-            var path1 = this.GetChildren<Microsoft.Expression.Shapes.RegularPolygon>(this.Child, "arrowBottom").FirstOrDefault();
-            if (path == null || path1 == null)
+            var arrowTop = this.GetChildren<Microsoft.Expression.Shapes.RegularPolygon>(this.Child, "arrowTop").FirstOrDefault();
+            var arrowBottom = this.GetChildren<Microsoft.Expression.Shapes.RegularPolygon>(this.Child, "arrowBottom").FirstOrDefault();
+            if (arrowTop == null || arrowBottom == null)
             {
                 return;
             }
@@ -51,23 +51,23 @@ namespace GarroTra.CustomControl
 
             if (pointTo.X != popup.HorizontalOffset)
             {
-                margin = pointTo.X + (stackPanel.ActualWidth / 2) - (path.ActualWidth / 2);
+                margin = pointTo.X + (stackPanel.ActualWidth / 2) - (arrowTop.ActualWidth / 2);
             }
             else
             {
-                margin = (stackPanel.ActualWidth / 2) - (path.ActualWidth / 2);
+                margin = (stackPanel.ActualWidth / 2) - (arrowTop.ActualWidth / 2);
             }
             if (pointTo.Y > 0)
             {
-                path.Visibility = Visibility.Collapsed;
-                path1.Visibility = Visibility.Visible;
-                path1.Margin = new Thickness(margin - 90, -2, 0, 0);
+                arrowTop.Visibility = Visibility.Collapsed;
+                arrowBottom.Visibility = Visibility.Visible;
+                arrowBottom.Margin = new Thickness(margin - 90, -2, 0, 0);
             }
             else
             {
-                path.Visibility = Visibility.Visible;
-                path1.Visibility = Visibility.Collapsed;
-                path.Margin = new Thickness(margin - 90, 0, 0, 0);
+                arrowTop.Visibility = Visibility.Visible;
+                arrowBottom.Visibility = Visibility.Collapsed;
+                arrowTop.Margin = new Thickness(margin - 90, 0, 0, 0);
             }
         }
 

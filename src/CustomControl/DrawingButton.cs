@@ -71,7 +71,7 @@ namespace GarroTra.CustomControl
             set { SetValue(PressedBrushProperty, value); }
         }
 
-        public Brush ContentBrushBrush
+        public Brush ContentBrush
         {
             get { return (Brush)GetValue(ContentBrushProperty); }
             set { SetValue(ContentBrushProperty, value); }

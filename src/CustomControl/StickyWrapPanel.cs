@@ -14,12 +14,12 @@ namespace GarroTra.CustomControl
     {
         public FrameworkElement StickyItem
         {
-            get { return (FrameworkElement)GetValue(MyPropertyProperty); }
-            set { SetValue(MyPropertyProperty, value); }
+            get { return (FrameworkElement)GetValue(StickyItemProperty); }
+            set { SetValue(StickyItemProperty, value); }
         }
 
-        // Using a DependencyProperty as the backing store for MyProperty.  This enables animation, styling, binding, etc...
-        public static readonly DependencyProperty MyPropertyProperty =
+        // Using a DependencyProperty as the backing store for StickyItem.  This enables animation, styling, binding, etc...
+        public static readonly DependencyProperty StickyItemProperty =
             DependencyProperty.Register("StickyItem", typeof(FrameworkElement), typeof(StickyWrapPanel),
                 new PropertyMetadata(null));
 

@@ -47,10 +47,10 @@ namespace GarroTra.View
 
 			this._isUseEncode = isUseEncode;
 
-			this.Loaded += RenderWindow_LoadedAsync;
+			this.Loaded += RenderWindow_Loaded;
 			this.Unloaded += RenderWindow_Unloaded;
 			this.SizeChanged += RenderWindow_SizeChanged;
-			this.MouseDoubleClick += MainWindow_MouseDoubleClick;
+			this.MouseDoubleClick += RenderWindow_MouseDoubleClick;
 			this.KeyDown += RenderWindow_KeyDown;
 			this.StateChanged += RenderWindow_StateChanged;
 			this.Closed += RenderWindow_Closed;
@@ -68,7 +68,7 @@ namespace GarroTra.View
 		}
 
 
-		private void RenderWindow_SizeChanged2(object sender, SizeChangedEventArgs e)
+		private void RenderWindow_SizeChangedWhileMaximized(object sender, SizeChangedEventArgs e)
 		{
 			// Closing and reopening the tool popup makes it re-place itself against the resized
 			// window. Values are restored, so only the placement changes.
@@ -79,7 +79,7 @@ namespace GarroTra.View
 			// after leaving the maximized state.
 			if (this.WindowState != WindowState.Maximized)
 			{
-				this.SizeChanged -= RenderWindow_SizeChanged2;
+				this.SizeChanged -= RenderWindow_SizeChangedWhileMaximized;
 			}
 		}
 
@@ -96,8 +96,8 @@ namespace GarroTra.View
 			{
 				fill.Visibility = Visibility.Visible;
 				// Popup placement is refreshed on each resize while maximized, through
-				// RenderWindow_SizeChanged2.
-				this.SizeChanged += RenderWindow_SizeChanged2;
+				// RenderWindow_SizeChangedWhileMaximized.
+				this.SizeChanged += RenderWindow_SizeChangedWhileMaximized;
 			}
 			else
 			{
@@ -230,7 +230,7 @@ namespace GarroTra.View
 		{
 		}
 
-		private void RenderWindow_LoadedAsync(object sender, RoutedEventArgs e)
+		private void RenderWindow_Loaded(object sender, RoutedEventArgs e)
 		{
 			foreach (var item in App.Current.Windows)
 			{
@@ -332,7 +332,7 @@ namespace GarroTra.View
 		private void ArtToolPop_MouseEnter(object sender, MouseEventArgs e)
 		{
 			// While the pointer is over the tool popup, double-click does not toggle maximize.
-			this.MouseDoubleClick -=  MainWindow_MouseDoubleClick;
+			this.MouseDoubleClick -=  RenderWindow_MouseDoubleClick;
 		}
 
 		private void ArtToolPop_MouseLeave(object sender, MouseEventArgs e)
@@ -341,8 +341,8 @@ namespace GarroTra.View
 			{
 				// Removing before adding keeps at most one subscription. Double-click is restored
 				// only when the mouse tool is active.
-				this.MouseDoubleClick -= MainWindow_MouseDoubleClick;
-				this.MouseDoubleClick += MainWindow_MouseDoubleClick;
+				this.MouseDoubleClick -= RenderWindow_MouseDoubleClick;
+				this.MouseDoubleClick += RenderWindow_MouseDoubleClick;
 			}
 		}
 
@@ -386,7 +386,7 @@ namespace GarroTra.View
 			WindowState = WindowState.Minimized;
 		}
 
-		public void MainWindow_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+		public void RenderWindow_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
 		{
 			AnalyticsHelper.TrackSimpleEvent("MainWindow", "DoubleClick");
 			if (WindowState == WindowState.Normal)

@@ -8,11 +8,11 @@ namespace GarroTra.ViewModel
 {
     public class CustomArrow : Stroke
     {
-        private ArtboardToolViewModel artboardToolView;
+        private ArtboardToolViewModel artboardToolViewModel;
 
         public CustomArrow(StylusPointCollection points, ArtboardToolViewModel viewModel) : base(points)
         {
-            this.artboardToolView = viewModel;
+            this.artboardToolViewModel = viewModel;
             this.StylusPoints = points.Clone();
         }
 
@@ -22,11 +22,11 @@ namespace GarroTra.ViewModel
             // two points throws here.
             double x1 = StylusPoints[0].X, y1 = StylusPoints[0].Y;
             double x2 = StylusPoints[1].X, y2 = StylusPoints[1].Y;
-            double len = Math.Sqrt((x1 - x2) * (x1 - x2) + (y1 - y2) * (y1 - y2));
-            const double filter = 20.0;
+            double shaftLength = Math.Sqrt((x1 - x2) * (x1 - x2) + (y1 - y2) * (y1 - y2));
+            const double maxHeadLength = 20.0;
             // The head's sides are 20 units long, or the whole shaft length if that is shorter, so
             // a short arrow's head never overshoots its tail.
-            double length = Math.Min(filter, len);
+            double headLength = Math.Min(maxHeadLength, shaftLength);
             const double angle = Math.PI / 12;
 
             // Atan of the slope folds the direction into (-pi/2, pi/2); for a vertical stroke the
@@ -39,10 +39,10 @@ namespace GarroTra.ViewModel
             int sign = x2 >= x1 ? -1 : 1;
             // Each head line sits 15 degrees (pi/12) off the shaft; for a horizontal stroke from
             // (0,0) to (100,0) the ends are about (80.7, -5.2) and (80.7, 5.2).
-            x3 = x2 + sign * length * Math.Cos(beta1);
-            y3 = y2 + sign * length * Math.Sin(beta1);
-            x4 = x2 + sign * length * Math.Cos(beta2);
-            y4 = y2 + sign * length * Math.Sin(beta2);
+            x3 = x2 + sign * headLength * Math.Cos(beta1);
+            y3 = y2 + sign * headLength * Math.Sin(beta1);
+            x4 = x2 + sign * headLength * Math.Cos(beta2);
+            y4 = y2 + sign * headLength * Math.Sin(beta2);
 
             Point point1 = new Point(x3, y3);
             Point point2 = new Point(x4, y4);
@@ -60,8 +60,8 @@ namespace GarroTra.ViewModel
             
             Pen mainPen = new Pen
             {
-                Brush = artboardToolView.currentBrush,
-                Thickness = artboardToolView.currentBrushThickness,
+                Brush = artboardToolViewModel.currentBrush,
+                Thickness = artboardToolViewModel.currentBrushThickness,
                 DashCap = PenLineCap.Round,
                 LineJoin = PenLineJoin.Round,
                 MiterLimit = 0.0

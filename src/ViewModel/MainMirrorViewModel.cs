@@ -37,7 +37,7 @@ namespace GarroTra.ViewModel
         /// Maps a client id to the DateTime.Now.Ticks value recorded when its connection entered
         /// the delayed-off state. Every read and write happens under a lock on this dictionary.
         /// </summary>
-        private Dictionary<string, long> mDirClients = new Dictionary<string, long>();
+        private Dictionary<string, long> mDelayOffClients = new Dictionary<string, long>();
         private Timer mTimer;
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace GarroTra.ViewModel
         /// 200000000 ticks is 20 seconds. After that, the lost-phone message is shown until the
         /// close threshold is reached.
         /// </summary>
-        private const long TwoMinutes = 200000000L;
+        private const long TwentySeconds = 200000000L;
         private Log _log = new Log("MainMirrorViewModel");
 
         public MainMirrorViewModel() : base() { }
@@ -93,23 +93,23 @@ namespace GarroTra.ViewModel
         /// </summary>
         void timer_OnTime(object state)
         {
-            if (mDirClients != null && mDirClients.Count > 0)
+            if (mDelayOffClients != null && mDelayOffClients.Count > 0)
             {
-                lock (mDirClients)
+                lock (mDelayOffClients)
                 {
-                    long opertorTime = DateTime.Now.Ticks;
+                    long now = DateTime.Now.Ticks;
                     List<string> clients = new List<string>();
-                    foreach (string key in mDirClients.Keys.ToList())
+                    foreach (string key in mDelayOffClients.Keys.ToList())
                     {
                         // Ticks elapsed since the client went into delayed-off. A negative value
                         // means the clock moved backwards.
-                        long context = opertorTime - mDirClients[key];
-                        if (context < 0)
+                        long elapsed = now - mDelayOffClients[key];
+                        if (elapsed < 0)
                         {
                             // 一定时间后会重置
-                            mDirClients[key] = opertorTime;
+                            mDelayOffClients[key] = now;
                         }
-                        else if (context > ThreeMinutes)
+                        else if (elapsed > ThreeMinutes)
                         {
                             AnalyticsHelper.TrackEvent("TechData", "SocketDisconnect", false);
                             Invoke(() =>
@@ -118,7 +118,7 @@ namespace GarroTra.ViewModel
                             });
                             clients.Add(key);
                         }
-                        else if (context > TwoMinutes)
+                        else if (elapsed > TwentySeconds)
                         {
                             Invoke(() =>
                             {
@@ -131,7 +131,7 @@ namespace GarroTra.ViewModel
                     // are being enumerated.
                     foreach (string clientId in clients)
                     {
-                        mDirClients.Remove(clientId);
+                        mDelayOffClients.Remove(clientId);
                     }
 
                 }
@@ -202,19 +202,19 @@ namespace GarroTra.ViewModel
         {
             if (isAdd)
             {
-                lock (mDirClients)
+                lock (mDelayOffClients)
                 {
-                    if (!mDirClients.ContainsKey(clientId))
-                        mDirClients.Add(clientId, DateTime.Now.Ticks);
+                    if (!mDelayOffClients.ContainsKey(clientId))
+                        mDelayOffClients.Add(clientId, DateTime.Now.Ticks);
                 }
             }
             else
             {
-                lock (mDirClients)
+                lock (mDelayOffClients)
                 {
-                    if (mDirClients.ContainsKey(clientId))
+                    if (mDelayOffClients.ContainsKey(clientId))
                     {
-                        mDirClients.Remove(clientId);
+                        mDelayOffClients.Remove(clientId);
 
                         Invoke(() =>
                         {

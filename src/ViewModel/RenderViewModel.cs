@@ -142,8 +142,8 @@ namespace GarroTra.ViewModel
         {
             IsOpenArtboardTool = !IsOpenArtboardTool;
             initArtboardTool();
-            _win.MouseDoubleClick -= _win.MainWindow_MouseDoubleClick;
-            _win.MouseDoubleClick += _win.MainWindow_MouseDoubleClick;
+            _win.MouseDoubleClick -= _win.RenderWindow_MouseDoubleClick;
+            _win.MouseDoubleClick += _win.RenderWindow_MouseDoubleClick;
         }
         /// <summary>
         /// Resets the drawing tools to mouse, size three and black each time the tool is toggled,
@@ -315,15 +315,15 @@ namespace GarroTra.ViewModel
                     continue;
                 }
 
-                VideoCapabilities VideoCapacity = MultiWindowSettingManager.Instance.GetWindowSettingInfo(ClientId).TargetClient.video_capabilities;
+                VideoCapabilities videoCapabilities = MultiWindowSettingManager.Instance.GetWindowSettingInfo(ClientId).TargetClient.video_capabilities;
 
                 // A rating is refused only when codec_info is present and the rate falls below
                 // min_mirror_size, rises above max_mirror_size, or appears in except_mirror_size. A
                 // null except list counts as no exclusions.
                 if (dataInfo.codec_info != null &&
-                    ((item.Rate < VideoCapacity.min_mirror_size) ||
-                    (item.Rate > VideoCapacity.max_mirror_size) ||
-                    (VideoCapacity.except_mirror_size?.Any(o => o == item.Rate) ?? false)))
+                    ((item.Rate < videoCapabilities.min_mirror_size) ||
+                    (item.Rate > videoCapabilities.max_mirror_size) ||
+                    (videoCapabilities.except_mirror_size?.Any(o => o == item.Rate) ?? false)))
                 {
                     item.IsSupport = false;
                     continue;
