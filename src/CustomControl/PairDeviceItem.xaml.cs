@@ -82,15 +82,16 @@ namespace GarroTra.CustomControl
         }
 
         /// <summary>
-        /// Opens this device's receive folder under AppDataReceive, keyed by the GUID in the menu
-        /// item's Tag. Any failure is logged and swallowed so the menu click cannot crash the UI.
+        /// Opens this device's receive folder under AppDataReceive, named by the device name in
+        /// the menu item's Tag. Any failure is logged and swallowed so the menu click cannot crash
+        /// the UI.
         /// </summary>
         private void OpenCommand(object sender, RoutedEventArgs e)
         {
             try
             {
-                var strGUIDValue = (sender as MenuItem).Tag.ToString();
-                var fullPath = FileFolderHelper.GenerateNewFileName(ConstantValues.AppDataReceive, strGUIDValue);
+                var deviceName = (sender as MenuItem).Tag.ToString();
+                var fullPath = FileFolderHelper.GenerateNewFileName(ConstantValues.AppDataReceive, deviceName);
                 // An empty path means no folder could be derived, so nothing is opened.
                 if (!string.IsNullOrEmpty(fullPath))
                 {

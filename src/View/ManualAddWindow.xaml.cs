@@ -200,10 +200,10 @@ namespace GarroTra.View
         }
 
         /// <summary>
-        /// isBack true means forward; the index limits keep the move inside the four boxes, and
-        /// past them nextTbx is null and the focus stays put.
+        /// isForward moves to the next box, else to the previous one; the index limits keep the
+        /// move inside the four boxes, and past them nextTbx is null and the focus stays put.
         /// </summary>
-        public void SetTbxFocus(TextBox curretTbx, bool isBack, bool isSelectAll)
+        public void SetTbxFocus(TextBox curretTbx, bool isForward, bool isSelectAll)
         {
             try
             {
@@ -212,7 +212,7 @@ namespace GarroTra.View
                     TbxIP, TbxIP1, TbxIP2, TbxIP3
                 };
                 nextTbx = null;
-                if (isBack)
+                if (isForward)
                 {
                     int index = tbxIpList.IndexOf(curretTbx);
                     if (index <= 2)

@@ -23,12 +23,12 @@ namespace GarroTra.View
     public partial class PCToTVPage : Page
     {
 
+        private PCToTVPageViewModel pcToTVPageViewModel;
+        public static Action ShowHomePageAction;
         /// <summary>
         /// Maps each UI state to the relative XAML page the inner frame loads; Navigate throws
         /// KeyNotFoundException for a state with no entry.
         /// </summary>
-        private PCToTVPageViewModel fromPCModeViewModel;
-        public static Action ShowHomePageAction;
         static readonly Dictionary<MirrorUIStatus, string> pages = new Dictionary<MirrorUIStatus, string>
         {
             {MirrorUIStatus.Searching, @"\View\MirrorToTV\SearchTV.xaml"},
@@ -43,19 +43,19 @@ namespace GarroTra.View
         {
             InitializeComponent();
 
-            fromPCModeViewModel = new PCToTVPageViewModel(this);
-            this.DataContext = fromPCModeViewModel;
+            pcToTVPageViewModel = new PCToTVPageViewModel(this);
+            this.DataContext = pcToTVPageViewModel;
             frame.LoadCompleted += Frame_LoadCompleted;
             frame.DataContextChanged += Frame_DataContextChanged;
             // Cleanup is hooked to dispatcher shutdown rather than Unloaded, so the view model is
             // uninitialized only when the app exits.
-            this.Dispatcher.ShutdownStarted += FromPCModePage_Unloaded;
+            this.Dispatcher.ShutdownStarted += Dispatcher_ShutdownStarted;
             AnalyticsHelper.TrackPageView(AnalyticsHelper.Screens.FromPCModePage);
         }
 
-        private void FromPCModePage_Unloaded(object sender, EventArgs e)
+        private void Dispatcher_ShutdownStarted(object sender, EventArgs e)
         {
-            fromPCModeViewModel.UnInit();
+            pcToTVPageViewModel.UnInit();
         }
 
         private void Frame_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -87,9 +87,9 @@ namespace GarroTra.View
         {
             frame.Navigate(new Uri(pages[mirrorUIStatus], UriKind.Relative));
             // Any state other than Mirroring turns sound playback off.
-            if (mirrorUIStatus != MirrorUIStatus.Mirroring && fromPCModeViewModel != null)
+            if (mirrorUIStatus != MirrorUIStatus.Mirroring && pcToTVPageViewModel != null)
             {
-                fromPCModeViewModel.IsPlaySound = false;
+                pcToTVPageViewModel.IsPlaySound = false;
             }
 
             // Navigation is asynchronous, so the report can run before the new page has finished
@@ -143,7 +143,7 @@ namespace GarroTra.View
                         }
 
                         UserDataCollection.Instance.SendUserData(UserDataType.FailToConnectTV,
-                            fromPCModeViewModel.Host,
+                            pcToTVPageViewModel.Host,
                             MirrorManager.Instance.Service.targetInfo?.Host,
                             ssid,
                             MirrorManager.Instance.Service.targetInfo?.SSID,

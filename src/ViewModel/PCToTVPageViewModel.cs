@@ -409,10 +409,10 @@ namespace GarroTra.ViewModel
             {
                 // Runs on the calling thread because it shows a modal window. A null result, from
                 // a cancel or a duplicate entry, starts nothing.
-                TVDevice device2 = AddManuallyStart();
-                if (device2 != null)
+                TVDevice addedDevice = AddManuallyStart();
+                if (addedDevice != null)
                 {
-                    Start(device2);
+                    Start(addedDevice);
                 }
             }
         }

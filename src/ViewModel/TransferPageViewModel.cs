@@ -451,8 +451,8 @@ namespace GarroTra.ViewModel
                     // gives "C:\a". When the remaining index is 0 or below, FolderName becomes
                     // empty.
                     string[] temps = FolderName.Split('\\');
-                    int lastSplashIndex = FolderName.Length - temps[temps.Length - 1].Length - 1;
-                    FolderName = FolderName.Substring(0, lastSplashIndex > 0 ? lastSplashIndex : 0);
+                    int lastSlashIndex = FolderName.Length - temps[temps.Length - 1].Length - 1;
+                    FolderName = FolderName.Substring(0, lastSlashIndex > 0 ? lastSlashIndex : 0);
                     updateDownloadList();
                     // FolderName is cleared only after the list is refreshed, and that refresh is
                     // posted through Invoke. If Invoke runs it later, the refresh sees the empty
@@ -594,13 +594,13 @@ namespace GarroTra.ViewModel
                                         // for each file, so every pass re-probes from (1) upward.
                                         while (oitem.Value.ToList().Find(o => o.name == tempName && o.depth == 0) != null)
                                         {
-                                            // ParseRange splits at the last dot only, so
+                                            // SplitFileName splits at the last dot only, so
                                             // "x.tar.gz" gives ("x.tar", "gz") and the suffix
                                             // becomes "x.tar(1).gz". A name with no dot gets "(n)"
                                             // appended with no extension.
-                                            var fileRange = ParseRange(file.name);
-                                            string leftName = fileRange.left;
-                                            string rightName = fileRange.right;
+                                            var nameParts = SplitFileName(file.name);
+                                            string leftName = nameParts.left;
+                                            string rightName = nameParts.right;
                                             tempName = leftName + string.Format("({0})", i++) + (rightName.IsNullOrEmpty() ? "" : "." + rightName);
                                         }
                                         file.name = tempName;
@@ -846,10 +846,10 @@ namespace GarroTra.ViewModel
             return string.Empty;
         }
 
-        private (string left, string right) ParseRange(string contentRange)
+        private (string left, string right) SplitFileName(string fileName)
         {
             // Splits at the last dot: "a.b.txt" gives ("a.b", "txt"). "file." gives ("file", "").
-            string[] values = contentRange.Split('.');
+            string[] values = fileName.Split('.');
             string end = string.Empty;
             if (values.Length > 1)
             {
@@ -857,10 +857,10 @@ namespace GarroTra.ViewModel
             }
             else
             {
-                return (contentRange, end);
+                return (fileName, end);
             }
 
-            return (contentRange.Substring(0, contentRange.Length - end.Length - 1), end);
+            return (fileName.Substring(0, fileName.Length - end.Length - 1), end);
         }
         /// <summary>
         /// 将文件容量换算成对应的数量单位并在小数点后取两位小数

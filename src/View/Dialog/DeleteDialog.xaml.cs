@@ -16,7 +16,7 @@ namespace GarroTra.View.Dialog
             // The default empty string keeps the message defined in the XAML.
             if (content != string.Empty)
             {
-                Qialog_Content.Text = content;
+                dialogContent.Text = content;
             }
             OkButton.Focus();
         }
