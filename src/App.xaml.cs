@@ -231,16 +231,16 @@ namespace GarroTra
                 string releaseTemp = Path.Combine(ConstantValues.AppDataTemp, "Embedded");
                 AssemblyHelper.ReleaseFiles(assembly, releaseTemp, "GarroTra.Resources.Embedded.");
                 var fileName = Path.Combine(releaseTemp, "inapp.zip");
-                var dir1 = Path.Combine(ConstantValues.AppDataConfig, "inapp");
+                var inappDir = Path.Combine(ConstantValues.AppDataConfig, "inapp");
                 if (File.Exists(fileName))
                 {
                     // The old folder is removed first because ExtractToDirectory throws if a
                     // target file already exists.
-                    if (Directory.Exists(dir1))
+                    if (Directory.Exists(inappDir))
                     {
-                        Directory.Delete(dir1, true);
+                        Directory.Delete(inappDir, true);
                     }
-                    ZipFile.ExtractToDirectory(fileName, dir1);
+                    ZipFile.ExtractToDirectory(fileName, inappDir);
                     File.Delete(fileName);
                 }
             }
@@ -345,13 +345,13 @@ namespace GarroTra
         {
             try
             {
-                string tellMeProductName = ConstantValues.ProductLinkName;
+                string productLinkName = ConstantValues.ProductLinkName;
                 string strDesktop = Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop) + "\\";
 
-                bool bShortCutExist = System.IO.File.Exists(strDesktop + tellMeProductName + ".lnk");
-                if (bShortCutExist) System.IO.File.Delete(strDesktop + tellMeProductName + ".lnk");
+                bool bShortCutExist = System.IO.File.Exists(strDesktop + productLinkName + ".lnk");
+                if (bShortCutExist) System.IO.File.Delete(strDesktop + productLinkName + ".lnk");
                 WshRuntimeLibrary.WshShell wsh = new WshRuntimeLibrary.WshShell();
-                var shortcut = (WshRuntimeLibrary.IWshShortcut)wsh.CreateShortcut(strDesktop + tellMeProductName + ".lnk");
+                var shortcut = (WshRuntimeLibrary.IWshShortcut)wsh.CreateShortcut(strDesktop + productLinkName + ".lnk");
                 shortcut.TargetPath = System.Windows.Forms.Application.ExecutablePath;
                 shortcut.WindowStyle = 1;
                 shortcut.Arguments = "";

@@ -50,7 +50,7 @@ namespace GarroTra.View
             DataContext = _mainMirrorViewModel;
             AnalyticsHelper.TrackPageView(AnalyticsHelper.Screens.Home);
 
-            Loaded += MainMirrorWindow_Loaded;
+            Loaded += MainWindow_Loaded;
             ContentRendered += MainWindow_ContentRendered;
             Closed += MainWindow_Closed;
             versionInfo.Text = Assembly.GetCallingAssembly().GetName().Version.ToString();
@@ -81,7 +81,7 @@ namespace GarroTra.View
             Application.Current.Shutdown();
         }
 
-        private void MainMirrorWindow_Loaded(object sender, RoutedEventArgs e)
+        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             // The view model is initialised before the pair and delete events are subscribed, so
             // their handlers find it ready.

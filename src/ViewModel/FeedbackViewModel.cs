@@ -151,7 +151,7 @@ namespace GarroTra.ViewModel
                     // Refreshing CanExecute after setting IsUploading greys out Send, so a second
                     // click cannot start a parallel upload.
                     this.SendFeedbackCommand.RaiseCanExecuteChanged();
-                    var log = LogConfigure.LogFolder;
+                    var logFolder = LogConfigure.LogFolder;
                     var logfilePath = string.Empty;
                     if (this.UploadLogFile)
                     {
@@ -160,23 +160,23 @@ namespace GarroTra.ViewModel
                         foreach (var item in this.Pictures)
                         {
                             var fileName = Path.GetFileName(item);
-                            var dest = Path.Combine(log, fileName);
-                            FileInfo temFile = new FileInfo(item);
-                            if (temFile.Exists) temFile.CopyTo(dest, true);
+                            var dest = Path.Combine(logFolder, fileName);
+                            FileInfo tempFile = new FileInfo(item);
+                            if (tempFile.Exists) tempFile.CopyTo(dest, true);
                         }
                        
                         logfilePath = Path.Combine(ConstantValues.AppDataTemp, "log.zip");
                         var success = await Task.Run(() =>
                         {
-                            return ZipUtil.Compress(log, logfilePath);
+                            return ZipUtil.Compress(logFolder, logfilePath);
                         });
                         // The copies are removed before the success check, so the log folder is
                         // cleared even when compression fails.
                         foreach (var item in this.Pictures)
                         {
                             var fileName = Path.GetFileName(item);
-                            FileInfo temFile = new FileInfo(Path.Combine(log, fileName));
-                            if (temFile.Exists) temFile.Delete();
+                            FileInfo tempFile = new FileInfo(Path.Combine(logFolder, fileName));
+                            if (tempFile.Exists) tempFile.Delete();
                         }
                         if (!success)
                         {
@@ -232,9 +232,9 @@ namespace GarroTra.ViewModel
             // second share one file.
             FileInfo result = new FileInfo(Path.Combine(Path.GetTempPath(), ConstantValues.ProductName+ " " + DateTime.Now.ToString("HH-mm-ss") + ".png"));
             // Create truncates, so a longer file of the same name leaves no trailing bytes.
-            using (FileStream line = result.Create())
+            using (FileStream stream = result.Create())
             {
-                encoder.Save(line);
+                encoder.Save(stream);
             }
             return result;
         }

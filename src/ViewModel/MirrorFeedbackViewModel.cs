@@ -177,7 +177,7 @@ namespace GarroTra.ViewModel
                     SendFeedbackCommand.RaiseCanExecuteChanged();
 
                     var caseId = string.Empty;
-                    var log = LogConfigure.LogFolder;
+                    var logFolder = LogConfigure.LogFolder;
                     var logfilePath = string.Empty;
 
                     if (UploadLogFile)
@@ -189,7 +189,7 @@ namespace GarroTra.ViewModel
                         // an error and no upload.
                         if (!await Task.Run(() =>
                         {
-                            return ZipUtil.Compress(log, logfilePath);
+                            return ZipUtil.Compress(logFolder, logfilePath);
                         }))
                         {
                             ErrorTip = ResourceHelper.LoadString("IDS_ERROR_COMPRESSING_LOGS");

@@ -13,7 +13,7 @@ namespace GarroTra.ViewModel
     /// </summary>
     public class WiFiModeViewModel : ViewModelBase
     {
-        private Log _log = new Log("MainMirrorViewModel");
+        private Log _log = new Log("WiFiModeViewModel");
         private bool _isHaveGateway = true;
         /// <summary>
         /// Subscribes to QRCodeService at construction, so unInitWiFi must be called to release
