@@ -17,7 +17,7 @@ namespace GarroTra.Utilities
             SetThreadExecutionState(ES_CONTINUOUS | ES_SYSTEM_REQUIRED | (includeDisplay ? ES_DISPLAY_REQUIRED : 0));
         }
 
-        public static void ResotreSleep()
+        public static void RestoreSleep()
         {
             SetThreadExecutionState(ES_CONTINUOUS);
         }

@@ -28,7 +28,7 @@ namespace GarroTra.CustomControl
             double width = availableSize.Width;
             // Children get unlimited height but the panel's width; an infinite width would make
             // every item fit one row.
-            var infinateSize = new Size(availableSize.Width, double.PositiveInfinity);
+            var infiniteSize = new Size(availableSize.Width, double.PositiveInfinity);
 
             double totalWidth = 0;
             double totalHeight = 0;
@@ -46,7 +46,7 @@ namespace GarroTra.CustomControl
             {
                 if (element != this.StickyItem)
                 {
-                    element.Measure(infinateSize);
+                    element.Measure(infiniteSize);
                     Size desiredSize = element.DesiredSize;
 
                     // A first item wider than the panel stays on its own first row, as Max() on
@@ -67,7 +67,7 @@ namespace GarroTra.CustomControl
 
             if (this.StickyItem != null)
             {
-                this.StickyItem.Measure(infinateSize);
+                this.StickyItem.Measure(infiniteSize);
                 Size stickyItemSized = this.StickyItem.DesiredSize;
 
                 // Sticky item wraps only when its desired width does not fit; the stretched width

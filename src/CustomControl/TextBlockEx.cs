@@ -42,25 +42,25 @@ namespace GarroTra.CustomControl
 
                             tb.Inlines.Clear();
                             string rawText = e.NewValue as string;
-                            string parowText = e.NewValue as string;
-                            if (string.IsNullOrEmpty(parowText))
+                            string paddedText = e.NewValue as string;
+                            if (string.IsNullOrEmpty(paddedText))
                             {
                                 return;
                             }
                             // Padded with spaces so a link at the very start or end still has
                             // surrounding text; the padding appears in runs before or after links.
-                            parowText = " " + parowText + " ";
+                            paddedText = " " + paddedText + " ";
                             int startPosition = 0;
 
                             try
                             {
                                 do
                                 {
-                                    Match urlMatch = UrlRegex.Match(parowText, startPosition);
+                                    Match urlMatch = UrlRegex.Match(paddedText, startPosition);
 
                                     if (urlMatch.Success)
                                     {
-                                        CreateRunElement(tb, parowText, startPosition, urlMatch.Index);
+                                        CreateRunElement(tb, paddedText, startPosition, urlMatch.Index);
                                         startPosition = CreateUrlElement(tb, urlMatch);
                                     }
                                     else
@@ -74,12 +74,12 @@ namespace GarroTra.CustomControl
                                         }
                                         else
                                         {
-                                            run = new Run { Text = parowText.Substring(startPosition) };
+                                            run = new Run { Text = paddedText.Substring(startPosition) };
                                         }
                                         tb.Inlines.Add(run);
-                                        startPosition = parowText.Length;
+                                        startPosition = paddedText.Length;
                                     }
-                                } while (startPosition < parowText.Length);
+                                } while (startPosition < paddedText.Length);
                             }
 
                             // 如果匹配超时, 则不使用正则表达式突出显示URL

@@ -15,7 +15,7 @@ namespace GarroTra.Utility
         private readonly Stack<IDrawCommand> _undo = new Stack<IDrawCommand>();
 
         /// <summary>Records a step that is already on the canvas.</summary>
-        public void InsertComand(IDrawCommand command)
+        public void InsertCommand(IDrawCommand command)
         {
             _undo.Push(command);
         }

@@ -203,7 +203,7 @@ namespace GarroTra.View
         /// isForward moves to the next box, else to the previous one; the index limits keep the
         /// move inside the four boxes, and past them nextTbx is null and the focus stays put.
         /// </summary>
-        public void SetTbxFocus(TextBox curretTbx, bool isForward, bool isSelectAll)
+        public void SetTbxFocus(TextBox currentTbx, bool isForward, bool isSelectAll)
         {
             try
             {
@@ -214,7 +214,7 @@ namespace GarroTra.View
                 nextTbx = null;
                 if (isForward)
                 {
-                    int index = tbxIpList.IndexOf(curretTbx);
+                    int index = tbxIpList.IndexOf(currentTbx);
                     if (index <= 2)
                     {
 
@@ -224,7 +224,7 @@ namespace GarroTra.View
                 }
                 else
                 {
-                    int index = tbxIpList.IndexOf(curretTbx);
+                    int index = tbxIpList.IndexOf(currentTbx);
                     if (index >= 1)
                     {
                         nextTbx = tbxIpList[index - 1];

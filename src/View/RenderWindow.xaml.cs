@@ -136,7 +136,7 @@ namespace GarroTra.View
 				RenderWindowManager.Index--;
 				if (RenderWindowManager.Index == 0)
 				{
-					SystemSleepManagement.ResotreSleep();
+					SystemSleepManagement.RestoreSleep();
 
 					foreach (var item in App.Current.Windows)
 					{
@@ -523,7 +523,7 @@ namespace GarroTra.View
 				{
 
 					DrawCommand command = new DrawCommand(artboardToolViewModel.currentShape, mainCanvas);
-					artboardToolViewModel.undoRedo.InsertComand(command);
+					artboardToolViewModel.undoRedo.InsertCommand(command);
 				}
 				else if (artboardToolViewModel.currentTool == ToolType.Brush || artboardToolViewModel.currentTool == ToolType.Eraser || artboardToolViewModel.currentTool == ToolType.Arrow)
 				{
@@ -532,7 +532,7 @@ namespace GarroTra.View
 						// The last stroke is taken to be the one just drawn and becomes the undo
 						// entry.
 						StrocksCommand command = new StrocksCommand(mainCanvas.Strokes[mainCanvas.Strokes.Count - 1], mainCanvas);
-						artboardToolViewModel.undoRedo.InsertComand(command);
+						artboardToolViewModel.undoRedo.InsertCommand(command);
 					}
 				}
 			}

@@ -40,12 +40,12 @@ namespace GarroTra.View
         /// Returns the existing window for a clientId when there is one, so each clientId has at
         /// most one window.
         /// </summary>
-        public static RenderWindow Show(string clientId, bool isUsencode = false)
+        public static RenderWindow Show(string clientId, bool isUseEncode = false)
         {
             var window = RenderWindowList.Find(o => o.ClientId == clientId)?.Window;
             if (window == null)
             {
-                window = new RenderWindow(clientId, isUsencode);
+                window = new RenderWindow(clientId, isUseEncode);
                 window.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
                 // Index only counts up and is never decremented when a window closes.
                 Index += 1;

@@ -39,7 +39,7 @@ namespace GarroTra.ViewModel
         
         #endregion
         /// <summary>
-        /// Constructure of the commands about the setting page
+        /// Creates the commands of the setting page
         /// </summary>
         public void addMenus()
         {
@@ -123,7 +123,7 @@ namespace GarroTra.ViewModel
             }
         }
 
-        #region [ Commond Property ]
+        #region [ Command Property ]
 
         public RelayCommand SettingCommand { get; set; }
         public RelayCommand FaqCommand { get; set; }
@@ -133,7 +133,7 @@ namespace GarroTra.ViewModel
         public RelayCommand MenuADCommand { get; set; }
         #endregion
 
-        #region [ Commond Methord ]
+        #region [ Command Method ]
 
         private void execSettings()
         {

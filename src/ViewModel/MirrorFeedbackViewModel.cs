@@ -142,10 +142,10 @@ namespace GarroTra.ViewModel
             // The main window is captured when the dialog's view model is built, before the dialog
             // is shown.
             ScreenShot = CreateScreenShot(Application.Current.MainWindow);
-            var sceenshotPath = SaveAsFile(ScreenShot).ToString();
+            var screenshotPath = SaveAsFile(ScreenShot).ToString();
 
             // The screenshot is the first attachment and can be removed like any chosen picture.
-            Pictures.Add(sceenshotPath);
+            Pictures.Add(screenshotPath);
 
             AddPictureCommand = new RelayCommand(() =>
             {

@@ -507,8 +507,8 @@ namespace GarroTra.ViewModel
                     using (System.Drawing.Image img = System.Drawing.Image.FromStream(ms))
                     {
                         RotateFlipType type = RotateFlipType.RotateNoneFlipNone;
-                        PropertyItemExtractor properyIteExtractor = new PropertyItemExtractor(img);
-                        type = properyIteExtractor.GetRotateFlipType();
+                        PropertyItemExtractor propertyItemExtractor = new PropertyItemExtractor(img);
+                        type = propertyItemExtractor.GetRotateFlipType();
 
                         if (type != RotateFlipType.RotateNoneFlipNone)
                         {
@@ -545,8 +545,8 @@ namespace GarroTra.ViewModel
                 {
                     System.Drawing.Image img = System.Drawing.Image.FromStream(ms);
                     RotateFlipType type = RotateFlipType.RotateNoneFlipNone;
-                    PropertyItemExtractor properyIteExtractor = new PropertyItemExtractor(img);
-                    type = properyIteExtractor.GetRotateFlipType();
+                    PropertyItemExtractor propertyItemExtractor = new PropertyItemExtractor(img);
+                    type = propertyItemExtractor.GetRotateFlipType();
                     if (type != RotateFlipType.RotateNoneFlipNone)
                     {
                         img.RotateFlip(type);
@@ -585,8 +585,8 @@ namespace GarroTra.ViewModel
                 {
                     using (System.Drawing.Image img = System.Drawing.Image.FromStream(ms))
                     {
-                        PropertyItemExtractor properyIteExtractor = new PropertyItemExtractor(img);
-                        RotateFlipType type = properyIteExtractor.GetRotateFlipType();
+                        PropertyItemExtractor propertyItemExtractor = new PropertyItemExtractor(img);
+                        RotateFlipType type = propertyItemExtractor.GetRotateFlipType();
 
                         // An unchanged orientation returns early, so frames in a steady
                         // orientation trigger no UI work.

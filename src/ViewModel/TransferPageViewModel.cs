@@ -313,7 +313,7 @@ namespace GarroTra.ViewModel
         public RelayCommand ClearDownloadListCommand { get; set; }
         #endregion
 
-        #region Command Emplement
+        #region Command Implement
         private void execReceive()
         {
             try
@@ -687,7 +687,7 @@ namespace GarroTra.ViewModel
                 _log.E($"exeRefresh ex: {ex}");
             }
         }
-        #endregion Command Emplement
+        #endregion Command Implement
 
         public void updateDeviceList()
         {

@@ -48,13 +48,13 @@ namespace GarroTra.ViewModel
             }
         }
 
-        protected void SetPropertyExtension<T>(ref T property, T value, [CallerMemberName]string propertyName = "", [CallerMemberName] string attchPropertyName = "")
+        protected void SetPropertyExtension<T>(ref T property, T value, [CallerMemberName]string propertyName = "", [CallerMemberName] string attachPropertyName = "")
         {
             if (!EqualityComparer<T>.Default.Equals(property, value))
             {
                 property = value;
                 OnPropertyChanged(propertyName);
-                OnPropertyChanged(attchPropertyName);
+                OnPropertyChanged(attachPropertyName);
             }
         }
 

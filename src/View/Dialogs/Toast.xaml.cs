@@ -93,9 +93,9 @@ namespace GarroTra.View.Dialogs
                 // ignored
             }
 
-            var starAnim = new DoubleAnimation(0, 1, DurationAnimation);
-            starAnim.Completed += (a, c) => { DelayedClose(); };
-            BeginAnimation(OpacityProperty, starAnim);
+            var startAnim = new DoubleAnimation(0, 1, DurationAnimation);
+            startAnim.Completed += (a, c) => { DelayedClose(); };
+            BeginAnimation(OpacityProperty, startAnim);
         }
 
         public void HideWindow()
