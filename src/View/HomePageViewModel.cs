@@ -110,7 +110,7 @@ namespace GarroTra.View
                 var ip = IPHelper.GetLocalIPStr();
                 if (!string.IsNullOrWhiteSpace(ip))
                 {
-                    return ip + ":" + 6001.ToString();
+                    return ip + ":" + ServerManager.HttpPort;
                 }
                 else
                 {
