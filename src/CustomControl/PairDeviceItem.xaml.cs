@@ -46,12 +46,12 @@ namespace GarroTra.CustomControl
                 {
                     if (Directory.Exists(fullPath))
                     {
-                        var startInfo = System.Diagnostics.Process.Start(fullPath);
+                        System.Diagnostics.Process.Start(fullPath);
                     }
                     else
                     {
                         Directory.CreateDirectory(fullPath);
-                        var startInfo = System.Diagnostics.Process.Start(fullPath);
+                        System.Diagnostics.Process.Start(fullPath);
                     }
                 }
             }
@@ -97,14 +97,14 @@ namespace GarroTra.CustomControl
                 {
                     if (Directory.Exists(fullPath))
                     {
-                        var startInfo = System.Diagnostics.Process.Start(fullPath);
+                        System.Diagnostics.Process.Start(fullPath);
                     }
                     else
                     {
                         // The folder is created first so that the shell always has a directory to
                         // open. Process.Start on a directory path opens it in Explorer.
                         Directory.CreateDirectory(fullPath);
-                        var startInfo = System.Diagnostics.Process.Start(fullPath);
+                        System.Diagnostics.Process.Start(fullPath);
                     }
                 }
             }

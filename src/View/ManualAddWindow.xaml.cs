@@ -63,7 +63,7 @@ namespace GarroTra.View
                         IsAddManually = true,
                         DeviceType = GarroTra.Core.Model.ClientType.AndroidTV
                     }
-                }; ;
+                };
 
                 DialogResult = true;
                 return;

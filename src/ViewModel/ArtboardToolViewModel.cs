@@ -660,7 +660,6 @@ namespace GarroTra.ViewModel
                     using (FileStream fileStream = new FileStream(sfd.FileName, FileMode.Create, FileAccess.Write))
                     {
                         encoder.Save(fileStream);
-                        fileStream.Close();
                     }
                 }
             }
@@ -818,7 +817,7 @@ namespace GarroTra.ViewModel
             //브러쉬 그림
             drawingAttributes.Color = (System.Windows.Media.Color)ColorConverter.ConvertFromString(currentBrush.ToString());
             drawingAttributes.Width = currentBrushThickness;
-            drawingAttributes.Height = currentBrushThickness; ;
+            drawingAttributes.Height = currentBrushThickness;
             // The same DrawingAttributes object is reused for every call, so any later change to
             // it also affects the canvas defaults.
             renderViewModel._win.mainCanvas.DefaultDrawingAttributes = drawingAttributes;

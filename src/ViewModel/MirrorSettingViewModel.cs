@@ -242,8 +242,7 @@ namespace GarroTra.ViewModel
                     {
                         if (Bootstraper.TrySetNewVersion(update))
                         {
-                            UpdateViewModel u = new UpdateViewModel(false);
-                            new View.Update.UpdateWindow() { DataContext = u, Owner = Application.Current.MainWindow }.Show();
+                            new View.Update.UpdateWindow() { DataContext = new UpdateViewModel(false), Owner = Application.Current.MainWindow }.Show();
                         }
                         else MessageBoxService.Instance.Show(ResourceHelper.LoadString("IDS_CURRENT_LATEST_VERSION"));
                     }

@@ -348,7 +348,7 @@ namespace GarroTra.ViewModel
             // the caption height.
             if (IsMacOrPC())
             {
-                MirrorHeight = ((double)dataInfo.screen_height / (double)dataInfo.screen_width) * DefaultWidth * 3 + SystemParameters.WindowCaptionHeight;
+                MirrorHeight = ((double)dataInfo.screen_height / dataInfo.screen_width) * DefaultWidth * 3 + SystemParameters.WindowCaptionHeight;
                 MirrorWidth = 1080;
             }
             else if (IsPortrait())
@@ -363,7 +363,7 @@ namespace GarroTra.ViewModel
                 }
                 else
                 {
-                    MirrorHeight = ((double)dataInfo.screen_height / (double)dataInfo.screen_width) * DefaultWidth + SystemParameters.WindowCaptionHeight;
+                    MirrorHeight = ((double)dataInfo.screen_height / dataInfo.screen_width) * DefaultWidth + SystemParameters.WindowCaptionHeight;
                     MirrorWidth = DefaultWidth;
                 }
             }
@@ -379,7 +379,7 @@ namespace GarroTra.ViewModel
                 else
                 {
                     MirrorHeight = DefaultWidth + SystemParameters.WindowCaptionHeight;
-                    MirrorWidth = ((double)dataInfo.screen_width / (double)dataInfo.screen_height) * DefaultWidth;
+                    MirrorWidth = ((double)dataInfo.screen_width / dataInfo.screen_height) * DefaultWidth;
                 }
             }
 
@@ -506,9 +506,8 @@ namespace GarroTra.ViewModel
                 {
                     using (System.Drawing.Image img = System.Drawing.Image.FromStream(ms))
                     {
-                        RotateFlipType type = RotateFlipType.RotateNoneFlipNone;
                         PropertyItemExtractor propertyItemExtractor = new PropertyItemExtractor(img);
-                        type = propertyItemExtractor.GetRotateFlipType();
+                        RotateFlipType type = propertyItemExtractor.GetRotateFlipType();
 
                         if (type != RotateFlipType.RotateNoneFlipNone)
                         {
@@ -544,9 +543,8 @@ namespace GarroTra.ViewModel
                 using (MemoryStream ms = new MemoryStream(data))
                 {
                     System.Drawing.Image img = System.Drawing.Image.FromStream(ms);
-                    RotateFlipType type = RotateFlipType.RotateNoneFlipNone;
                     PropertyItemExtractor propertyItemExtractor = new PropertyItemExtractor(img);
-                    type = propertyItemExtractor.GetRotateFlipType();
+                    RotateFlipType type = propertyItemExtractor.GetRotateFlipType();
                     if (type != RotateFlipType.RotateNoneFlipNone)
                     {
                         img.RotateFlip(type);

@@ -377,10 +377,9 @@ namespace GarroTra.ViewModel
             }
         }
 
-        public string GetUpdateTimeString(DateTime dt)
+        public string GetUpdateTimeString(DateTime oldTime)
         {
             string result;
-            DateTime oldTime = dt;
             // A time in the future makes the span negative, so it shows as "a few seconds ago".
             TimeSpan timeSpan = DateTime.Now - oldTime;
             DateTime pointTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day);
@@ -419,7 +418,7 @@ namespace GarroTra.ViewModel
             {
                 if (File.Exists(savePath))
                 {
-                    var extension = new FileInfo(savePath)?.Extension;
+                    var extension = new FileInfo(savePath).Extension;
                     AnalyticsHelper.TrackEvent("FileTransfer", "OpenTransferFile", extension, "0");
 
                     Process.Start(savePath);
@@ -474,9 +473,7 @@ namespace GarroTra.ViewModel
             try
             {
                 var dialog = new DeleteDialog() { Owner = App.Current.MainWindow, WindowStartupLocation = WindowStartupLocation.CenterOwner };
-                bool? deleteResult = dialog.ShowDialog();
-                bool result = deleteResult.GetValueOrDefault();
-                if (result)
+                if (dialog.ShowDialog() == true)
                 {
                     AnalyticsHelper.TrackSimpleEvent("FileTransfer", "ClearReceiveFiles");
 
@@ -523,7 +520,7 @@ namespace GarroTra.ViewModel
                             ImagePath = ReceiveFileManager.GetImage(fileInfo.FullName)
                         };
                         tempFiles.Add(file);
-                        var extension = fileInfo?.Extension;
+                        var extension = fileInfo.Extension;
                         AnalyticsHelper.TrackEvent("FileTransfer", "SelectFile", extension, "0");
 
                     }
@@ -540,9 +537,7 @@ namespace GarroTra.ViewModel
             try
             {
                 var dialog = new DeleteDialog() { Owner = App.Current.MainWindow, WindowStartupLocation = WindowStartupLocation.CenterOwner };
-                bool? deleteResult = dialog.ShowDialog();
-                bool result = deleteResult.GetValueOrDefault();
-                if (result)
+                if (dialog.ShowDialog() == true)
                 {
                     AnalyticsHelper.TrackSimpleEvent("FileTransfer", "ClearSendFiles");
                     // Drops the whole queued send list for the current device, including files
@@ -568,14 +563,13 @@ namespace GarroTra.ViewModel
             {
                 if (Files != null)
                 {
-                    foreach (var item in Files)
+                    foreach (var file in Files)
                     {
-                        FileStructure file = item;
                         //不存在存储列表 则新建列表
                         if (!SettingManager.Instance.DeviceSendFileList.ContainsKey(CurrentDeviceInfo?.Id))
                         {
                             ObservableCollection<FileStructure> sendList = new ObservableCollection<FileStructure> { file };
-                            SettingManager.Instance.DeviceSendFileList.Add(CurrentDeviceInfo?.Id ?? null, sendList);
+                            SettingManager.Instance.DeviceSendFileList.Add(CurrentDeviceInfo?.Id, sendList);
                         }
                         else
                         {
@@ -707,10 +701,9 @@ namespace GarroTra.ViewModel
 
         public void updateTransferFile()
         {
-            // The empty collection is replaced at once. With no device opened, ReceiveFileList
-            // becomes null, and IsDeviceFileEmpty then reads false.
-            var tempReceiveFileList = new ObservableCollection<ReceiveFileManager.ReceiveFileInfo>();
-            tempReceiveFileList = fileManager?.SelectInfos();
+            // With no device opened, ReceiveFileList becomes null, and IsDeviceFileEmpty then reads
+            // false.
+            var tempReceiveFileList = fileManager?.SelectInfos();
             if (tempReceiveFileList != null && tempReceiveFileList.Count > 0)
             {
                 foreach (var item in tempReceiveFileList)
@@ -871,25 +864,23 @@ namespace GarroTra.ViewModel
         {
             string m_strSize = "";
 
-            long FactSize = Size;
-
             // Uses binary units with two decimals: 1536 gives "1.5 KB", 1048576 gives "1 MB".
             // Below 1024 the byte count is shown as is.
-            if (FactSize < 1024.00)
+            if (Size < 1024.00)
 
-                m_strSize = FactSize.ToString() + " Byte";
+                m_strSize = Size.ToString() + " Byte";
 
-            else if (FactSize >= 1024.00 && FactSize < 1048576)
+            else if (Size >= 1024.00 && Size < 1048576)
 
-                m_strSize = Math.Round(((double)FactSize / 1024.00), 2).ToString() + " KB";
+                m_strSize = Math.Round(Size / 1024.00, 2).ToString() + " KB";
 
-            else if (FactSize >= 1048576 && FactSize < 1073741824)
+            else if (Size >= 1048576 && Size < 1073741824)
 
-                m_strSize = Math.Round(((double)FactSize / 1024.00 / 1024.00), 2).ToString() + " MB";
+                m_strSize = Math.Round(Size / 1024.00 / 1024.00, 2).ToString() + " MB";
 
-            else if (FactSize >= 1073741824)
+            else if (Size >= 1073741824)
 
-                m_strSize = Math.Round(((double)FactSize / 1024.00 / 1024.00 / 1024.00), 2).ToString() + " GB";
+                m_strSize = Math.Round(Size / 1024.00 / 1024.00 / 1024.00, 2).ToString() + " GB";
 
             return m_strSize;
         }
