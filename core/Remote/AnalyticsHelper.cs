@@ -26,7 +26,7 @@ namespace GarroTra.Core.Remote
             public const string MirrorPopup = "MirrorPopup";
             public const string NoUSBDevicePage = "NoUSBDevicePage";
             public const string PairDeviceDialog = "PairDeviceDialog";
-            public const string PCToTCMirroring = "PCToTVMirroring";
+            public const string PCToTVMirroring = "PCToTVMirroring";
             public const string PCToTVConnectingPage = "PCToTVConnecting";
             public const string PCToTVFailToConnect = "PCToTVFailToConnect";
             public const string PCToTVNoDevice = "PCToTVNoDevice";

@@ -155,7 +155,7 @@ namespace GarroTra.View
 
                     break;
                 case MirrorUIStatus.Mirroring:
-                    AnalyticsHelper.TrackPageView(AnalyticsHelper.Screens.PCToTCMirroring);
+                    AnalyticsHelper.TrackPageView(AnalyticsHelper.Screens.PCToTVMirroring);
 
                     break;
                 case MirrorUIStatus.NoDevice:
