@@ -41,9 +41,9 @@ namespace GarroTra.CustomControl
         public BitmapScreen()
         {
             //为了解决多显示器，获取显示器的分辨率
-            var bounds = System.Windows.Forms.Screen.PrimaryScreen;
-            screen_width = bounds.Bounds.Size.Width;
-            screen_height = bounds.Bounds.Size.Height;
+            var primaryScreen = System.Windows.Forms.Screen.PrimaryScreen;
+            screen_width = primaryScreen.Bounds.Size.Width;
+            screen_height = primaryScreen.Bounds.Size.Height;
 
             // The whole primary screen is captured once, before the window exists, so the overlay
             // itself never appears in the image.
@@ -60,13 +60,13 @@ namespace GarroTra.CustomControl
 
 
             InitializeComponent();
-            this.Width = bounds.Bounds.Size.Width;
-            this.Height = bounds.Bounds.Size.Height;
+            this.Width = primaryScreen.Bounds.Size.Width;
+            this.Height = primaryScreen.Bounds.Size.Height;
             this.Left = 0;
             this.Top = 0;
             // The dimmed layer covers the whole screen; transparentRect is cut out of it to show
             // the selection undimmed.
-            original.Rect = new Rect(0, 0, bounds.Bounds.Size.Width, bounds.Bounds.Size.Height);
+            original.Rect = new Rect(0, 0, primaryScreen.Bounds.Size.Width, primaryScreen.Bounds.Size.Height);
             this.KeyDown += BitmapScreen_KeyDown;
             this.Loaded += BitmapScreen_Loaded;
             this.Cursor = System.Windows.Input.Cursors.Cross;

@@ -27,7 +27,7 @@ namespace GarroTra.CustomControl
         //固定点（当为 -1,-1）代表没有选中的点。
         private Point lockDot;//左键按下时候，锁定的点
         private Point moveDot;//当按住左键时候，移动的点
-        private Point prntPoint;//预存点
+        private Point previousPoint;//预存点
         /// <summary>
         /// Set both by edge hit-testing in MouseMove and by handle clicks; stays at its last value
         /// until one of those runs again.
@@ -101,7 +101,7 @@ namespace GarroTra.CustomControl
             lockDot = new Point(-1, -1);
             moveDot = new Point(-1, -1);
 
-            prntPoint = new Point(0, 0);
+            previousPoint = new Point(0, 0);
 
             this.SizeChanged += ScreenBox_SizeChanged;
 
@@ -134,14 +134,14 @@ namespace GarroTra.CustomControl
             topLeft.Width = topLeft.Height = weLeft.Width = weLeft.Height = nsTop.Height = nsTop.Width = topRight.Height = topRight.Width = weRight.Height = weRight.Width = botRight.Width = botRight.Height = nsBot.Height = nsBot.Width = botLeft.Width = botLeft.Height = 5;
 
             //边框样式
-            Rectangle[] RArray = new Rectangle[] { topLeft, nsTop, topRight, weRight, botRight, nsBot, botLeft, weLeft };
-            SolidColorBrush scb = new SolidColorBrush(Color.FromRgb(31, 195, 106));
-            this.BorderBrush = scb;
+            Rectangle[] handles = new Rectangle[] { topLeft, nsTop, topRight, weRight, botRight, nsBot, botLeft, weLeft };
+            SolidColorBrush handleBrush = new SolidColorBrush(Color.FromRgb(31, 195, 106));
+            this.BorderBrush = handleBrush;
 
             //样式美化
-            foreach (var item in RArray)
+            foreach (var item in handles)
             {
-                item.Fill = scb;
+                item.Fill = handleBrush;
             }
 
             this.BorderThickness = new Thickness(1);
@@ -236,13 +236,13 @@ namespace GarroTra.CustomControl
 
                 // Ignore pointer positions outside the screen so the box cannot be dragged off it.
                 if (p2.X > screen_width || p2.Y > screen_height || p2.Y < 0 || p2.X < 0) return;
-                double left = Canvas.GetLeft(this) + (p2.X - prntPoint.X);
+                double left = Canvas.GetLeft(this) + (p2.X - previousPoint.X);
 
                 // Clamp to the right/bottom edge, e.g. screen 1920, width 300, left 1700 becomes
                 // 1620.
                 if (left + this.Width > screen_width) left = screen_width - this.Width;
 
-                double top = Canvas.GetTop(this) + (p2.Y - prntPoint.Y);
+                double top = Canvas.GetTop(this) + (p2.Y - previousPoint.Y);
 
                 if (top + this.Height > screen_height) top = screen_height - this.Height;
 
@@ -254,7 +254,7 @@ namespace GarroTra.CustomControl
 
                 // Next delta is measured from here, so each move shifts by the change since the
                 // last applied move.
-                prntPoint = p2;
+                previousPoint = p2;
             }
 
             // Raised for every move, whether or not anything was dragged.
@@ -306,7 +306,7 @@ namespace GarroTra.CustomControl
             if (overCanvas != null)
             {
                 isMoveAll = true;
-                prntPoint = e.GetPosition(screen);
+                previousPoint = e.GetPosition(screen);
             }
         }
 
@@ -314,14 +314,14 @@ namespace GarroTra.CustomControl
         {
             lockDot = e.GetPosition(screen);
 
-            Rectangle scr = sender as Rectangle;
+            Rectangle handle = sender as Rectangle;
 
-            double left = Canvas.GetLeft(scr);
-            double top = Canvas.GetTop(scr);
+            double left = Canvas.GetLeft(handle);
+            double top = Canvas.GetTop(handle);
 
             // Handles on the left or top sit at -3, so a negative Left/Top picks the first of each
             // pair, e.g. topLeft vs botRight.
-            if (scr.Cursor == Cursors.SizeNWSE)
+            if (handle.Cursor == Cursors.SizeNWSE)
             {
                 if (left < 0)
                 {
@@ -329,7 +329,7 @@ namespace GarroTra.CustomControl
                 }
                 else mousePoint = RectPoint.RightBottom;
             }
-            else if (scr.Cursor == Cursors.SizeNS)
+            else if (handle.Cursor == Cursors.SizeNS)
             {
                 if (top < 0)
                 {
@@ -337,7 +337,7 @@ namespace GarroTra.CustomControl
                 }
                 else mousePoint = RectPoint.Bottom;
             }
-            else if (scr.Cursor == Cursors.SizeNESW)
+            else if (handle.Cursor == Cursors.SizeNESW)
             {
                 if (top < 0)
                 {
@@ -345,7 +345,7 @@ namespace GarroTra.CustomControl
                 }
                 else mousePoint = RectPoint.LeftBottom;
             }
-            else if (scr.Cursor == Cursors.SizeWE)
+            else if (handle.Cursor == Cursors.SizeWE)
             {
                 if (left < 0)
                 {
@@ -356,7 +356,7 @@ namespace GarroTra.CustomControl
 
             lockDot = e.GetPosition(screen);
             if (ScreenPointMouseDown != null)
-                ScreenPointMouseDown(this, scr.Cursor, mousePoint);
+                ScreenPointMouseDown(this, handle.Cursor, mousePoint);
         }
 
         private void ScreenBox_SizeChanged(object sender, SizeChangedEventArgs e)

@@ -379,11 +379,11 @@ namespace GarroTra.ViewModel
                     }
                     // Both are disposed when the thread leaves, an Init or Play that throws included.
                     using (var waveStream = new RawWaveStream(audioDataProcess, waveFormat))
-                    using (WaveOutEvent WaveOut = new WaveOutEvent())
+                    using (WaveOutEvent waveOut = new WaveOutEvent())
                     {
-                        WaveOut.Init(waveStream);
-                        WaveOut.Play();
-                        while (WaveOut.PlaybackState == PlaybackState.Playing && IsMirroring == true)
+                        waveOut.Init(waveStream);
+                        waveOut.Play();
+                        while (waveOut.PlaybackState == PlaybackState.Playing && IsMirroring == true)
                         {
                             Thread.Sleep(500);
                         }

@@ -93,18 +93,18 @@ namespace GarroTra.View.Dialogs
                 // ignored
             }
 
-            var startAnim = new DoubleAnimation(0, 1, DurationAnimation);
-            startAnim.Completed += (a, c) => { DelayedClose(); };
-            BeginAnimation(OpacityProperty, startAnim);
+            var fadeIn = new DoubleAnimation(0, 1, DurationAnimation);
+            fadeIn.Completed += (a, c) => { DelayedClose(); };
+            BeginAnimation(OpacityProperty, fadeIn);
         }
 
         public void HideWindow()
         {
             // Fades from the current opacity, so a hide during the fade-in does not first jump to
             // fully visible.
-            var startAnimation = new DoubleAnimation(Opacity, 0, DurationAnimation);
-            startAnimation.Completed += Anim_Completed;
-            BeginAnimation(OpacityProperty, startAnimation);
+            var fadeOut = new DoubleAnimation(Opacity, 0, DurationAnimation);
+            fadeOut.Completed += Anim_Completed;
+            BeginAnimation(OpacityProperty, fadeOut);
         }
 
         private void Anim_Completed(object sender, EventArgs e)
