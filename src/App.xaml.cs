@@ -35,7 +35,7 @@ namespace GarroTra
     public partial class App : Application
     {
         private Log log;
-        private bool _isAllFireWall;
+        private bool _isAllowByFireWall;
         /// <summary>
         /// In seconds: 600 s between local user data checks in UploadUserdata.
         /// </summary>
@@ -47,12 +47,12 @@ namespace GarroTra
         public new static App Current { get; private set; }
         public bool IsAllowByFireWall
         {
-            get => _isAllFireWall;
+            get => _isAllowByFireWall;
             set
             {
-                if (_isAllFireWall != value)
+                if (_isAllowByFireWall != value)
                 {
-                    _isAllFireWall = value;
+                    _isAllowByFireWall = value;
                 }
             }
         }
@@ -184,10 +184,10 @@ namespace GarroTra
             }
 
             // A background thread, so its endless loop does not keep the process alive at exit.
-            Thread dt = new Thread(UploadUserdata);
-            dt.SetApartmentState(ApartmentState.STA);
-            dt.IsBackground = true;
-            dt.Start();
+            Thread uploadThread = new Thread(UploadUserdata);
+            uploadThread.SetApartmentState(ApartmentState.STA);
+            uploadThread.IsBackground = true;
+            uploadThread.Start();
 
 
             // Without agreement, neither the server nor the update steps run; an installer launch
@@ -430,9 +430,9 @@ namespace GarroTra
         private void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
             // That COM error (the clipboard is busy) is only marked handled; the app goes on.
-            var exx = e.Exception as System.Runtime.InteropServices.COMException;
+            var comException = e.Exception as System.Runtime.InteropServices.COMException;
             //0x800401D0
-            if (exx != null && exx.ErrorCode == unchecked((int)0x800401D0))
+            if (comException != null && comException.ErrorCode == unchecked((int)0x800401D0))
             {
                 e.Handled = true;
                 return;

@@ -47,7 +47,7 @@ namespace GarroTra.View
                 port = 6001;
             }
             IPAddress ipAddress;
-            string ip = SetEachTbxIP(TbxIP) + "." + SetEachTbxIP(TbxIP1) + "." + SetEachTbxIP(TbxIP2) + "." + SetEachTbxIP(TbxIP3);
+            string ip = GetEachTbxIP(TbxIP) + "." + GetEachTbxIP(TbxIP1) + "." + GetEachTbxIP(TbxIP2) + "." + GetEachTbxIP(TbxIP3);
             // Success sets DialogResult true and fills DeviceInfo; an invalid address closes the
             // dialog with false and leaves DeviceInfo null.
             var isValid = IPAddress.TryParse(ip, out ipAddress);
@@ -71,7 +71,7 @@ namespace GarroTra.View
             DialogResult = false;
         }
 
-        private string SetEachTbxIP(TextBox textBox)
+        private string GetEachTbxIP(TextBox textBox)
         {
             string ip = "0";
             if (textBox.Text?.Length > 0)

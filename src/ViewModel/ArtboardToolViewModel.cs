@@ -593,10 +593,10 @@ namespace GarroTra.ViewModel
             Black
         }
 
-        public ArtboardToolViewModel(RenderViewModel viewModel, ArtboardTool _artboardTool)
+        public ArtboardToolViewModel(RenderViewModel viewModel, ArtboardTool tool)
         {
             
-            artboardTool = _artboardTool;
+            artboardTool = tool;
             renderViewModel = viewModel;
             EraserCommand = new RelayCommand(execEraser);
             ReverseCommand = new RelayCommand(execReverse);

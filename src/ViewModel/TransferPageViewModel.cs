@@ -449,8 +449,8 @@ namespace GarroTra.ViewModel
                     // Strips the last path segment from FolderName: "C:\a\b" with "b" removed
                     // gives "C:\a". When the remaining index is 0 or below, FolderName becomes
                     // empty.
-                    string[] temps = FolderName.Split('\\');
-                    int lastSlashIndex = FolderName.Length - temps[temps.Length - 1].Length - 1;
+                    string[] segments = FolderName.Split('\\');
+                    int lastSlashIndex = FolderName.Length - segments[segments.Length - 1].Length - 1;
                     FolderName = FolderName.Substring(0, lastSlashIndex > 0 ? lastSlashIndex : 0);
                     updateDownloadList();
                     // FolderName is cleared only after the list is refreshed, and that refresh is
@@ -574,19 +574,19 @@ namespace GarroTra.ViewModel
                         else
                         {
                             //根据key值添加文件到集合中，并更新集合
-                            foreach (var oitem in SettingManager.Instance.DeviceSendFileList)
+                            foreach (var deviceSendList in SettingManager.Instance.DeviceSendFileList)
                             {
-                                if (oitem.Key == CurrentDeviceInfo?.Id)
+                                if (deviceSendList.Key == CurrentDeviceInfo?.Id)
                                 {
                                     //集合中没有该路径的文件，或文件位于顶层时，添加文件到集合中
-                                    if (oitem.Value.ToList().Find(o => o.path == file.path) == null || file.depth == 0)
+                                    if (deviceSendList.Value.ToList().Find(o => o.path == file.path) == null || file.depth == 0)
                                     {
                                         int i = 1;
                                         string tempName = file.name;
                                         // Picks a top-level name not yet queued: "a.txt" becomes
                                         // "a(1).txt", then "a(2).txt". The counter restarts at 1
                                         // for each file, so every pass re-probes from (1) upward.
-                                        while (oitem.Value.ToList().Find(o => o.name == tempName && o.depth == 0) != null)
+                                        while (deviceSendList.Value.ToList().Find(o => o.name == tempName && o.depth == 0) != null)
                                         {
                                             // SplitFileName splits at the last dot only, so
                                             // "x.tar.gz" gives ("x.tar", "gz") and the suffix
@@ -598,7 +598,7 @@ namespace GarroTra.ViewModel
                                             tempName = leftName + string.Format("({0})", i++) + (rightName.IsNullOrEmpty() ? "" : "." + rightName);
                                         }
                                         file.name = tempName;
-                                        oitem.Value.Add(file);
+                                        deviceSendList.Value.Add(file);
                                     }
                                 }
                             }
@@ -800,7 +800,7 @@ namespace GarroTra.ViewModel
 
                 // The folder's own entry is added after its contents, with depth one less than its
                 // files. So a folder picked at depth 1 becomes a top-level (depth 0) entry.
-                FileStructure father = new FileStructure()
+                FileStructure folderEntry = new FileStructure()
                 {
                     name = directory.Name,
                     path = directory.FullName,
@@ -809,7 +809,7 @@ namespace GarroTra.ViewModel
                     depth = depth - 1,
                     ImagePath = ReceiveFileManager.GetImage(directory.FullName),
                 };
-                list.Add(father);
+                list.Add(folderEntry);
             }
             catch (Exception ex)
             {
