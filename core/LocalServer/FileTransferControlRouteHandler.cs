@@ -31,10 +31,10 @@ namespace GarroTra.Core.LocalServer
             Enabled("GET", "^/file/download$", Paired(Download))
         };
 
-        private static Route Enabled(string method, string url, Func<HttpRequest, HttpResponse> handler) => new Route
+        private static Route Enabled(string method, string urlRegex, Func<HttpRequest, HttpResponse> handler) => new Route
         {
             Method = method,
-            UrlRegex = url,
+            UrlRegex = urlRegex,
             Callable = request => FileTransferHelper.Instance.IsRunning
                 ? handler(request)
                 : HttpResponse.Text(503, "Service Unavailable", "Service Unavailable")
@@ -79,7 +79,7 @@ namespace GarroTra.Core.LocalServer
             lock (_nameLock)
             {
                 path = FileFolderHelper.GenerateNewFileName(folder, name);
-                file = new FileStream(path, System.IO.FileMode.CreateNew);
+                file = new FileStream(path, FileMode.CreateNew);
             }
             try
             {

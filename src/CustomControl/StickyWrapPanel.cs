@@ -68,18 +68,18 @@ namespace GarroTra.CustomControl
             if (this.StickyItem != null)
             {
                 this.StickyItem.Measure(infiniteSize);
-                Size stickyItemSized = this.StickyItem.DesiredSize;
+                Size stickyItemSize = this.StickyItem.DesiredSize;
 
                 // Sticky item wraps only when its desired width does not fit; the stretched width
                 // given in arrange is not used here.
-                if (stickyItemSized.Width + totalWidth > width && maxHeights.Count > 0)
+                if (stickyItemSize.Width + totalWidth > width && maxHeights.Count > 0)
                 {
                     double maxHeight = maxHeights.Max();
                     maxHeights.Clear();
                     totalHeight += maxHeight;
                 }
 
-                maxHeights.Add(stickyItemSized.Height);
+                maxHeights.Add(stickyItemSize.Height);
 
                 totalHeight += maxHeights.Max();
             }
